@@ -10,7 +10,7 @@ namespace SHIELD.Helpers
 {
     public class SyncData
     {
-        public void fnUploadData(bool IsForcedSync)
+        public void fnUploadData(bool IsForcedSync = false)
         {
             try
             {
@@ -127,7 +127,7 @@ namespace SHIELD.Helpers
             }
         }
 
-        public void fnDownloadData(bool IsForcedSync)
+        public void fnDownloadData(bool IsForcedSync = false)
         {
             try
             {
@@ -319,7 +319,7 @@ namespace SHIELD.Helpers
             }
         }
 
-        public static void fnCheckStudentDeviceLicenseStatus(bool IsForcedSync)
+        public static void fnCheckStudentDeviceLicenseStatus(bool IsForcedSync = false)
         {
             try
             {
@@ -474,7 +474,7 @@ namespace SHIELD.Helpers
             {
             }
         }
-        public static void GetPlayerParameters(bool IsForcedSync)
+        public static void GetPlayerParameters(bool IsForcedSync = false)
         {
             try
             {
@@ -536,7 +536,7 @@ namespace SHIELD.Helpers
             {
             }
         }
-        public static void GetLiveStreamDetailsForPlayer(bool IsForcedSync)
+        public static void GetLiveStreamDetailsForPlayer(bool IsForcedSync = false)
         {
             try
             {
@@ -637,7 +637,7 @@ namespace SHIELD.Helpers
             }
         }
 
-        public static void GetScreenCaptureApps(bool IsForcedSync, bool clearApps = false)
+        public static void GetScreenCaptureApps(bool IsForcedSync = false, bool clearApps = false)
         {
             try
             {

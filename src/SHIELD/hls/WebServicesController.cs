@@ -1,4 +1,3 @@
-using ProductKeyBox;
 using SHIELD.hls;
 using PELRARA;
 using System;
