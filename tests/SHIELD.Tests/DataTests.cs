@@ -1,0 +1,196 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using PELRARA;
+using SHIELD.Helpers;
+using Xunit;
+
+namespace SHIELD.Tests
+{
+    // The local database as DB_Helper keeps it: schema, student profile, media progress, tokens
+    // and licences, metadata sync dates. Names are made unique so other test classes' rows do
+    // not interfere.
+    public class DataTests
+    {
+        private readonly DB_Helper db;
+
+        public DataTests()
+        {
+            TestEnvironment.Init();
+            db = DB_Helper.getInstance();
+        }
+
+        private static string Unique(string prefix)
+        {
+            return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        // Reads a stored value as it is in the file, bypassing DB_Helper.
+        private static object StoredValue(string sql)
+        {
+            using (var conn = new Finisar.SQLite.SQLiteConnection("Data Source = " + DB_Helper.DB_NAME + ";"))
+            {
+                conn.Open();
+                var command = conn.CreateCommand();
+                command.CommandText = sql;
+                return command.ExecuteScalar();
+            }
+        }
+
+        private static MediaRecord Media(string filePath, string courseName = "", string topicId = "", string type = "", int completed = 0, string key = "key", string token = "token")
+        {
+            return new MediaRecord { filePath = filePath, title = Path.GetFileName(filePath), thumbname = "", key = key, token = token, enabled = true, courseName = courseName, topicId = topicId, type = type, completedDuration = completed, totalDuration = 600 };
+        }
+
+        [Fact]
+        public void DatabaseIsCreatedOnFirstUseWithOneMetadataRowAndKeptWhenReopened()
+        {
+            Assert.True(File.Exists(DB_Helper.DB_NAME));
+            TBL_METADATA metaData = db.getMetaData();
+            Assert.True(metaData.AppVersion > 0);
+            Assert.True(db.IsDeviceEnabled());
+            string name = Unique("Pkg");
+            int id = db.addPackage(new Package(name, "/media/cd", "0", true, "Imported", "", "", ""));
+
+            var reopened = (DB_Helper)Activator.CreateInstance(typeof(DB_Helper), true);
+
+            Assert.Equal(id, reopened.getPackageID(name, "/media/cd"));
+            Assert.Equal(1L, StoredValue("SELECT COUNT(*) FROM " + DB_Helper.sTBL_METADATA));
+        }
+
+        [Fact]
+        public void StudentProfileIsStoredWithItsPasswordEncryptedAndDeletedOnSignOut()
+        {
+            db.deleteStudentProfile();
+            Assert.Null(db.getStudentProfile());
+
+            Assert.True(db.createStudentProfile(new StudentProfile("stu9", "Stu Nine", "stu9@mail.example", "5550100009", "", "Pass@9")));
+
+            StudentProfile profile = db.getStudentProfile("stu9");
+            Assert.Equal("Stu Nine", profile.getName());
+            Assert.Equal("stu9@mail.example", profile.getEmailID());
+            Assert.Equal("Pass@9", profile.getPassword());
+            Assert.Equal("stu9", db.getStudentProfile(null).getLoginID());
+            Assert.Null(db.getStudentProfile("someone-else"));
+            Assert.Equal("Pass@9", db.getStudentLoginPassword("stu9"));
+            Assert.NotEqual("Pass@9", StoredValue("SELECT Password FROM " + DB_Helper.PROFILE_TABLE_NAME));
+
+            Assert.True(db.deleteStudentProfile());
+            Assert.False(db.isProfileExits());
+            Assert.Null(db.getStudentLoginID());
+        }
+
+        [Fact]
+        public void MediaRecordsAreFoundByPathCourseTopicAndType()
+        {
+            string pkg = Unique("Pkg");
+            MediaRecord packaged = Media("\\" + pkg + "\\Unit 1\\notes.pdf", key: "mac-key", token: "pkg-token");
+            packaged.thumbname = "\\" + pkg + "\\thumbs\\Unit 1\\notes_pdf.png";
+            string course = Unique("");
+            Assert.True(db.addMediaItemToDB(packaged));
+            Assert.True(db.addMediaItemToDB(Media("Lecture 1", course, "7", "video")));
+
+            MediaRecord found = db.getMediaRecord(packaged.filePath);
+            Assert.Equal("mac-key", found.key);
+            Assert.Equal("pkg-token", found.token);
+            Assert.True(found.enabled);
+            Assert.True(db.isMediaExists(packaged.filePath));
+            Assert.Equal(packaged.thumbname, db.getThumbnailsPathForPackagedFile(packaged.filePath));
+            Assert.Equal("", db.getThumbnailsPathForPackagedFile("\\" + pkg + "\\missing.pdf"));
+
+            Assert.NotNull(db.getMediaRecord("Lecture 1", course, "7", "video"));
+            Assert.Null(db.getMediaRecord("Lecture 1", course, "7", "pdf"));
+            Assert.Equal(600, db.Get_media().Single(m => m.courseName == course && m.type == "video").totalDuration);
+            Assert.Equal(1, db.CountMediaRecordsForACourse(course));
+        }
+
+        [Fact]
+        public void ReadingDataCountsFullReadsAndGivesTheFolderProgress()
+        {
+            string folder = "\\" + Unique("Pkg") + "\\Unit 1\\";
+            Assert.True(db.addMediaItemToDB(Media(folder + "a.pdf")));
+            Assert.True(db.addMediaItemToDB(Media(folder + "b.pdf")));
+            Assert.False(db.UpdateFileReadingData(folder + "missing.pdf", 300, 300));
+
+            Assert.True(db.UpdateFileReadingData(folder + "a.pdf", 300, 120));
+            Assert.True(db.UpdateFileReadingData(folder + "b.pdf", 300, 300));
+
+            Assert.Equal(0, db.getFileReviewCount(folder + "a.pdf"));
+            Assert.Equal(1, db.getFileReviewCount(folder + "b.pdf"));
+            Assert.Equal(2, db.getReviewCount(folder + "b.pdf", 300, 300));
+            Assert.Equal(120, db.getFileReadingStatus(folder + "a.pdf").completedDuration);
+            Assert.Equal(0, db.getFileReadingStatus(folder + "missing.pdf").completedDuration);
+            Assert.Equal(70, db.getReadingProgressForFolderPath(folder));
+        }
+
+        [Fact]
+        public void DuplicatesWithoutProgressAreDeletedAndCourseDurationsSummed()
+        {
+            string course = Unique("");
+            string key = Unique("key-");
+            MediaRecord video = Media("Lecture 2", course, "8", "video", 0, key);
+            db.addMediaItemToDB(video);
+            db.addMediaItemToDB(video);
+            db.addMediaItemToDB(Media("Lecture 2", course, "8", "video", 90, key));
+            db.addMediaItemToDB(Media("Lecture 3", course, "8", "video", 30, key));
+
+            Assert.True(db.DeleteDuplicateMediaIfCompleteDurationIsZero(video));
+
+            Assert.Equal(new[] { 90 }, db.Get_media().Where(m => m.courseName == course && m.filePath == "Lecture 2").Select(m => m.completedDuration));
+            Assert.Equal(120, DB_Helper.GetCourseDuration().Single(m => m.key == key).completedDuration);
+        }
+
+        [Fact]
+        public void TokensAreFoundByKeyAndActivationCodeAndADisabledLicenceDisablesThePackage()
+        {
+            string token = Unique("TOK-"), activationCode = Unique("AC-"), pkg = Unique("Pkg");
+            Assert.True(db.insertTokenDetails(token, "SK-1", activationCode, "77", "stu9"));
+
+            Assert.Equal("SK-1", db.getSecurityKey(token, "stu9", 77));
+            Assert.Null(db.getSecurityKey(token, "stu9", 78));
+            Assert.Equal("SK-1", db.getSecurityKeyByLicese(activationCode));
+            Assert.Equal(activationCode, db.getActivationCode(token, "77", "stu9"));
+            Assert.Contains(activationCode, db.getActivationCodes());
+
+            int packageId = db.addPackage(new Package(pkg, "/media/cd", "0", true, "Imported", "", "", ""));
+            MediaRecord media = Media("\\" + pkg + "\\a.pdf", token: token);
+            media.PackageID = packageId;
+            db.addMediaItemToDB(media);
+            Assert.Equal(activationCode, db.GetPackageLicenseByPackageID(pkg, "/media/cd"));
+            Assert.Equal(token, db.GetPackageSKAndToken(pkg, "/media/cd")["TOKEN"]);
+            Assert.True(db.isPackageEnabled(pkg, ""));
+
+            db.UpdateLicenseStatus(new List<StudentLicenseEnabledResponse> { new StudentLicenseEnabledResponse { Status = 2, ActivationCode = activationCode, PkgDeviceConnectedToServerOn = 1700000000000 } });
+
+            Assert.False(db.isPackageEnabled(pkg, ""));
+        }
+
+        [Fact]
+        public void MetadataSyncDatesAreWrittenAndReadBack()
+        {
+            TBL_METADATA before = db.getMetaData();
+
+            db.UpdateLastDataUpload(1700000000001);
+            db.UpdateLastDataDownload(1700000000002);
+            db.setLastLiveStreamSyncedOn(new TBL_METADATA { LastLiveStreamSyncedOn = "1700000000003" });
+            db.setLastScreenCaptureAppsSyncedOn(new TBL_METADATA { LastScreenCaptureAppsSyncedOn = "1700000000004" });
+            db.SetPlayerParameters(new TBL_METADATA { Max_Screen_Size = 24, HDMI_VGA_Enabled = true, LastPlayerParamsSyncedOn = "1700000000005" });
+            db.UpdateDeviceStatus(new TBL_METADATA { IsDeviceEnabled = false, DeviceConnectedToServerOn = "1700000000006" });
+
+            Assert.Equal(1700000000001, db.getLastDataUploadDate_mSec());
+            Assert.Equal(1700000000002, db.getLastDataDownloadDate_mSec());
+            Assert.Equal(1700000000003, db.getLastLiveStreamSyncedOn_mSec());
+            Assert.Equal(1700000000004, db.getLastScreenCaptureAppsSyncedOn_mSec());
+            Assert.Equal(1700000000005, db.getLastPlayerParamsSyncedOn_mSec());
+            Assert.Equal(1700000000006, db.getDeviceConnectedToServerOn_mSec());
+            TBL_METADATA after = db.getMetaData();
+            Assert.Equal(24, after.Max_Screen_Size);
+            Assert.True(after.HDMI_VGA_Enabled);
+            Assert.False(db.IsDeviceEnabled());
+
+            db.UpdateDeviceStatus(new TBL_METADATA { IsDeviceEnabled = true, DeviceConnectedToServerOn = before.DeviceConnectedToServerOn });
+            db.SetPlayerParameters(before);
+        }
+    }
+}
