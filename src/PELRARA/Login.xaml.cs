@@ -1,5 +1,3 @@
-using AutoClosingMessageBox;
-using Decrypter;
 using SHIELD;
 using SHIELD.Helpers;
 using System;
