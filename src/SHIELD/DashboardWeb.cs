@@ -668,7 +668,7 @@ namespace SHIELD
                         }
 
 
-                        mediaRecord.filePath = doclt.file_name;
+                        mediaRecord.filePath = doclt.file_id.ToString();
                         mediaRecord.courseName = courseId.ToString();
                         mediaRecord.key = existKey;
                         mediaRecord.token = token;
@@ -2260,7 +2260,7 @@ namespace SHIELD
                             si = profileInfo.getLoginID();
                             sn = profileInfo.getName();
                             fp = profileInfo.getPassword();
-                            if ((profileInfo.getName()).ToLower() == "STU_lite".ToLower())
+                            if ((profileInfo.getLoginID()).ToLower() == "STU_lite".ToLower())
                                 sl = "true";
                         }
 

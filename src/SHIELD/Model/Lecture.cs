@@ -165,6 +165,7 @@ namespace SHIELD.Model
             }
             set { }
         }
+        public bool bLiveCastNeeded { get { return this.bIsLive; } }
         public bool bIsUploadInProcess
         {
             get
