@@ -635,8 +635,8 @@ namespace PELRARA
                             // the Unix epoch. An empty decrypted value means the date is not set.
                             var startDate = eaft.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(dataReader[Package.COLUMN_NAMES.START_DATE].ToString()), macAddress);
                             var expiryDate = eaft.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(dataReader[Package.COLUMN_NAMES.EXPIRY_DATE].ToString()), macAddress);
-                            startDateMSeconds = startDate == "" ? 0 : Convert.ToDouble(expiryDate);
-                            expiryDateMSeconds = expiryDate == "" ? 0 : Convert.ToDouble(startDate);
+                            startDateMSeconds = startDate == "" ? 0 : Convert.ToDouble(startDate);
+                            expiryDateMSeconds = expiryDate == "" ? 0 : Convert.ToDouble(expiryDate);
                             break;
                         }
                     }
@@ -652,22 +652,22 @@ namespace PELRARA
                     myDateTimeExp = myDateTimeExp.AddSeconds(expiryDateMSeconds / 1000).ToLocalTime();
                     System.DateTime myDateTimeSt = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
                     myDateTimeSt = myDateTimeSt.AddSeconds(startDateMSeconds / 1000).ToLocalTime();
-                    strExpirydate = myDateTimeSt.ToString("dd-MM-yyyy");
-                    strStartDate = myDateTimeExp.ToString("dd-MM-yyyy");
+                    strExpirydate = myDateTimeExp.ToString("dd-MM-yyyy");
+                    strStartDate = myDateTimeSt.ToString("dd-MM-yyyy");
                 }
                 else if (startDateMSeconds == 0 && expiryDateMSeconds != 0)
                 {
                     System.DateTime myDateTimeExp = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
                     myDateTimeExp = myDateTimeExp.AddSeconds(expiryDateMSeconds / 1000).ToLocalTime();
-                    strExpirydate = "";
-                    strStartDate = myDateTimeExp.ToString("dd-MM-yyyy");
+                    strExpirydate = myDateTimeExp.ToString("dd-MM-yyyy");
+                    strStartDate = "";
                 }
                 else if (startDateMSeconds != 0 && expiryDateMSeconds == 0)
                 {
                     System.DateTime myDateTimeSt = new System.DateTime(1970, 1, 1, 0, 0, 0, 0, DateTimeKind.Utc);
                     myDateTimeSt = myDateTimeSt.AddSeconds(startDateMSeconds / 1000).ToLocalTime();
-                    strExpirydate = myDateTimeSt.ToString("dd-MM-yyyy");
-                    strStartDate = "";
+                    strExpirydate = "";
+                    strStartDate = myDateTimeSt.ToString("dd-MM-yyyy");
                 }
                 else if (startDateMSeconds == 0 && expiryDateMSeconds == 0)
                 {

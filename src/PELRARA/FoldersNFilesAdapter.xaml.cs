@@ -22,13 +22,10 @@ using SHIELD.TestPaper;
 using System.Xml.Serialization;
 using System.Xml;
 using System.Xml.XPath;
-using ProductKeyBox;
 using SHIELD.Helpers;
-using AutoClosingMessageBox;
 using System.Web;
 using System.IO.Compression;
 using System.Text.RegularExpressions;
-using Decrypter;
 using SHIELD.hls;
 using Unosquare.Labs.EmbedIO.Modules;
 using Unosquare.Labs.EmbedIO;
@@ -182,7 +179,7 @@ namespace PELRARA
                         }
                         string source = "";
                         string destin = "";
-                        if (fileInfo.extension == ".eub" && File.GetAttributes(fileInfo.fullName).HasFlag(FileAttributes.Directory))
+                        if (fileInfo.extension == FileTypesExtension.mp4 && File.GetAttributes(fileInfo.fullName).HasFlag(FileAttributes.Directory))
                             source = fileInfo.fullName;
                         else
                             source = fileInfo.directoryName;
@@ -198,7 +195,7 @@ namespace PELRARA
                         }
                         Directory.CreateDirectory(destin);
                         List<string> filesList = new List<string>();
-                        if (fileInfo.extension == ".eub" && File.GetAttributes(fileInfo.fullName).HasFlag(FileAttributes.Directory))
+                        if (fileInfo.extension == FileTypesExtension.mp4 && File.GetAttributes(fileInfo.fullName).HasFlag(FileAttributes.Directory))
                         {
                             string supportedExtensions = "*.m3u8,*.ts";
                             filesList.AddRange(Directory.GetFiles(fileInfo.fullName, "*.*", SearchOption.AllDirectories).Where(s => supportedExtensions.Contains(Path.GetExtension(s).ToLower())));
@@ -641,7 +638,7 @@ namespace PELRARA
                                     {"Pragma", "no-cache"},
                                     {"Expires", "0"}
                                 };
-                                using (var server = new WebServer(fileServeSiteUrl, RoutingStrategy.Regex))
+                                using (var server = new WebServer(fileServeSiteUrl, Unosquare.Labs.EmbedIO.Constants.RoutingStrategy.Regex))
                                 {
                                     server.EnableCors("*", "*", "*");
                                     server.RegisterModule(new StaticFilesModule(filePath, headers, null, false));
@@ -685,7 +682,7 @@ namespace PELRARA
                                     {"Pragma", "no-cache"},
                                     {"Expires", "0"}
                                 };
-                                using (var server = new WebServer(hlsPlayerSiteUrl, RoutingStrategy.Regex))
+                                using (var server = new WebServer(hlsPlayerSiteUrl, Unosquare.Labs.EmbedIO.Constants.RoutingStrategy.Regex))
                                 {
                                     server.EnableCors("*", "*", "*");
                                     server.RegisterModule(new StaticFilesModule(System.Windows.Forms.Application.StartupPath + "\\hls\\", headers, null, false));
@@ -736,7 +733,7 @@ namespace PELRARA
                     string isLite = "false";
 
                     var studentProfile = DB_Helper.getInstance().getStudentProfile();
-                    if (studentProfile != null) { loginId = studentProfile.getLoginID(); name = studentProfile.getName(); password = studentProfile.getPassword(); if (studentProfile.getName().ToLower() == "STU_lite".ToLower()) isLite = "true"; }
+                    if (studentProfile != null) { loginId = studentProfile.getLoginID(); name = studentProfile.getName(); password = studentProfile.getPassword(); if (studentProfile.getLoginID().ToLower() == "STU_lite".ToLower()) isLite = "true"; }
                     string package_license = DB_Helper.getInstance().GetPackageLicenseByPackageID(this.currentPkgName, this.currentPkgPath);
                     string publicIpProviderUrl = ConfigurationManager.AppSettings.Get("PublicIpProviderUrl");
 
@@ -1050,7 +1047,7 @@ namespace PELRARA
                         MessageBox.Show("System could not play this file. \nPlease try again after some time.", "Error");
                         break;
                     case -2:
-                        string currentFilePath = "\\" + currentPkgName + filePath.Replace(currentPkgPath, "");
+                        string currentFilePath = filePath.Replace(currentPkgPath, "");
                         if (DB_Helper.getInstance().isMediaExists(currentFilePath))
                         {
                             MessageBoxResult result = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
@@ -1286,7 +1283,7 @@ namespace PELRARA
                         MessageBox.Show("This file cannot be used, \nsince it is already used in another device");
                         break;
                     case -2:
-                        string currentFilePath = "\\" + currentPkgName + filePath.Replace(currentPkgPath, "");
+                        string currentFilePath = filePath.Replace(currentPkgPath, "");
                         if (DB_Helper.getInstance().isMediaExists(currentFilePath))
                         {
                             MessageBoxResult result = MessageBox.Show("System could not play this file. \nPlease try clearing this related data from libary. \nDo you want to clear now?", "Error", MessageBoxButton.YesNo);
