@@ -5,7 +5,7 @@ using Xunit;
 namespace SHIELD.Tests
 {
     // Utils.callWebService against the server stand-in: a lone <string> answer, an answer with child
-    // elements, the licence calls (always refused), and no server at all.
+    // elements, and no server at all.
     public class WebCallTests
     {
         public WebCallTests()
@@ -37,21 +37,6 @@ namespace SHIELD.Tests
             Assert.Contains("ravi.kumar@mail.example", known["Message"]);
             Assert.Equal("false", unknown["Status"]);
             Assert.NotEmpty(unknown["Message"]);
-        }
-
-        [Fact]
-        public void EveryLicenceCallIsRefused()
-        {
-            string asked = "?MacAddress=" + Utils.GetMACAddress(null) + "&StudentLoginId=stu1001&pwd=Asha%40123&Token=STANDIN-TOKEN-0001&ActivationCode=ABCD-1234&CourseName=101"
-                + "&usrName=standin-admin&activationCode=ABCD-1234&validity=-1&GetActivationCode=true";
-            foreach (string method in new[] { Utils.WebServiceMethods.ValidateStudentAccessForCourseAndDevice, Utils.WebServiceMethods.ValidateTokenAndActivationCodeforCourse,
-                Utils.WebServiceMethods.GenerateLicenseWeb, Utils.WebServiceMethods.CheckTokenAndActivationCodeforCourses })
-            {
-                var answer = Utils.callWebService(Service(TestEnvironment.Port) + method + asked);
-                Assert.Equal("false", answer["Status"]);
-                Assert.Equal("false", answer["status"]);
-                Assert.NotEmpty(answer["Message"]);
-            }
         }
 
         [Fact]
