@@ -42,7 +42,7 @@ namespace PELRARA
             try
             {
                 List<PackageItem> items = new List<PackageItem>();
-                foreach (var package in PackageImporter.GetPackages())
+                foreach (var package in DB_Helper.getInstance().getPackages())
                 {
                     List<string> dates = DB_Helper.getInstance().getStartNExpiryDate(package.Item1, package.Item2);
                     items.Add(new PackageItem

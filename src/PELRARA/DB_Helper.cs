@@ -2106,6 +2106,42 @@ namespace PELRARA
         }
 
         /// <summary>
+        /// Name and path of each imported package, by name.
+        /// </summary>
+        public List<Tuple<string, string>> getPackages()
+        {
+            SQLiteConnection Conn = null;
+            SQLiteCommand command = null;
+            List<Tuple<string, string>> packages = new List<Tuple<string, string>>();
+
+            try
+            {
+                Conn = new SQLiteConnection(ConnectionString2);
+                Conn.Open();
+
+                command = Conn.CreateCommand();
+                command.CommandText = "SELECT " + Package.COLUMN_NAMES.NAME + ", " + Package.COLUMN_NAMES.PATH + " FROM " + IMPORTED_PACKAGES_TABLE_NAME + " ORDER BY " + Package.COLUMN_NAMES.NAME;
+                command.CommandTimeout = 0;
+                SQLiteDataReader reader = command.ExecuteReader();
+
+                while (reader.Read())
+                    packages.Add(Tuple.Create(Convert.ToString(reader[Package.COLUMN_NAMES.NAME]), Convert.ToString(reader[Package.COLUMN_NAMES.PATH])));
+                reader.Close();
+            }
+            catch (SQLException e)
+            {
+                //Do nothing
+            }
+            finally
+            {
+                Conn.Close();
+                Conn = null;
+                command = null;
+            }
+            return packages;
+        }
+
+        /// <summary>
         /// Token and security key of the package, decrypted, under the keys "TOKEN" and
         /// "SECURITY_KEY". Empty when the package has no token.
         /// </summary>

@@ -134,25 +134,5 @@ namespace PELRARA
             }
             return added;
         }
-
-        /// <summary>
-        /// Name and path of each package in the library.
-        /// </summary>
-        public static List<Tuple<string, string>> GetPackages()
-        {
-            DB_Helper.getInstance();
-            List<Tuple<string, string>> packages = new List<Tuple<string, string>>();
-            using (var conn = new Finisar.SQLite.SQLiteConnection("Data Source = " + DB_Helper.DB_NAME + ";New=false;Version=1;UTF16Encoding=True;"))
-            {
-                conn.Open();
-                var command = conn.CreateCommand();
-                command.CommandText = "SELECT " + Package.COLUMN_NAMES.NAME + ", " + Package.COLUMN_NAMES.PATH + " FROM " + DB_Helper.IMPORTED_PACKAGES_TABLE_NAME + " ORDER BY " + Package.COLUMN_NAMES.NAME;
-                var reader = command.ExecuteReader();
-                while (reader.Read())
-                    packages.Add(Tuple.Create(Convert.ToString(reader[Package.COLUMN_NAMES.NAME]), Convert.ToString(reader[Package.COLUMN_NAMES.PATH])));
-                reader.Close();
-            }
-            return packages;
-        }
     }
 }

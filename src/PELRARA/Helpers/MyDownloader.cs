@@ -11,7 +11,6 @@ namespace PELRARA.Helpers
     {
         private string url;
         private string downloadToDir;
-        private int connections;
 
         /// <summary>
         /// "NotStarted", "Downloading", "DownloadEnded" (done) or "DownloadFailed".
@@ -26,7 +25,6 @@ namespace PELRARA.Helpers
         {
             this.url = url;
             this.downloadToDir = downloadToDir;
-            this.connections = connections;
         }
 
         /// <summary>
