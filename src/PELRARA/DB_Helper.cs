@@ -1973,11 +1973,11 @@ namespace PELRARA
         }
 
         /// <summary>
-        /// Number of media rows of a web course (media opened, for the free-trial limit).
+        /// Number of distinct files of a web course that were opened (for the free-trial limit).
         /// </summary>
         public int CountMediaRecordsForACourse(string courseID)
         {
-            return Convert.ToInt32(executeScalar("SELECT COUNT(*) FROM " + MEDIA_TABLE_NAME + " WHERE " + MediaRecord.CourseName + " = @courseName",
+            return Convert.ToInt32(executeScalar("SELECT COUNT(DISTINCT " + MediaRecord.FILENAME + ") FROM " + MEDIA_TABLE_NAME + " WHERE " + MediaRecord.CourseName + " = @courseName",
                 new string[] { "@courseName" }, new object[] { courseID ?? "" }));
         }
 

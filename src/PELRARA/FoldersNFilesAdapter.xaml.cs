@@ -1116,6 +1116,7 @@ namespace PELRARA
                     isPlayerOrReaderOpened = true;
                     obj.Closed += (a, b) =>
                     {
+                        isPlayerOrReaderOpened = false;
                         pbReadingStatus.Value = this.GetReadingStatus();
                         try
                         {
@@ -1134,6 +1135,7 @@ namespace PELRARA
                     isPlayerOrReaderOpened = true;
                     obj.Closed += (a, b) =>
                     {
+                        isPlayerOrReaderOpened = false;
                         pbReadingStatus.Value = this.GetReadingStatus();
                         try
                         {
@@ -1152,6 +1154,7 @@ namespace PELRARA
                     isPlayerOrReaderOpened = true;
                     obj.Closed += (a, b) =>
                     {
+                        isPlayerOrReaderOpened = false;
                         pbReadingStatus.Value = this.GetReadingStatus();
                         try
                         {

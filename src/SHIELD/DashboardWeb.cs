@@ -613,6 +613,7 @@ namespace SHIELD
                             Utils.LogFile(doclt.cdn_path.Substring(doclt.cdn_path.Length - 4, 4), "PlayMedia", "");
                         }
 
+                        pdfName = doclt.file_id.ToString();
                         // get PDF
                         string PDFFilePath = DownloadFile(doclt.cdn_path, doclt.file_name);
 
@@ -675,7 +676,6 @@ namespace SHIELD
                         mediaRecord.totalDuration = 0;
                         mediaRecord.completedDuration = 0;
                         mediaRecord.topicId = topicData.topic_id.ToString();
-                        pdfName = doclt.file_id.ToString();
                         mr = DB_Helper.getInstance().getFileReadingStatus(pdfName);
                         if (mr.completedDuration == 0)
                             DB_Helper.getInstance().addMediaItemToDB(mediaRecord);

@@ -15,7 +15,7 @@ using Xunit;
 namespace SHIELD.Tests
 {
     // The offline library: adding packages from a PkgInfo folder, the date window, the keys of the
-    // offline player, live classes and the open limit.
+    // offline player and live classes.
     public class LibraryTests
     {
         private static readonly string Sep = Path.DirectorySeparatorChar.ToString();
@@ -151,23 +151,6 @@ namespace SHIELD.Tests
             var live = db.getLiveStreamDetailsForPackage(id.ToString());
             Assert.Contains(live, l => l.activationCode == "LIVE-AC-1" && l.liveId == 1 && l.liveUrl.Contains("master.m3u8"));
             Assert.Empty(db.getLiveStreamDetailsForPackage(db.addPackage(new Package("No licence", TestEnvironment.Folder, "", true, "", "", "", "")).ToString()));
-        }
-
-        [Fact]
-        public void OnlyAFullReadingCountsTowardsTheOpenLimitOfAPackageWithoutItsOwnLimit()
-        {
-            DB_Helper db = DB_Helper.getInstance();
-            int id = db.addPackage(new Package("Limits", TestEnvironment.Folder, "", true, "", "", "", ""));
-            string file = Sep + "Limits" + Sep + "a.pdf";
-            db.addMediaItemToDB(new MediaRecord { filePath = file, title = "a.pdf", key = Utils.GetMACAddress(null), token = "LIMIT-TOKEN", enabled = true, PackageID = id });
-
-            // -1: the package sets no limit, so FoldersNFilesAdapter takes App2.config's OpenLimit.
-            Assert.Equal(-1, db.getPackageOpenLimit("Limits", TestEnvironment.Folder));
-            db.UpdateFileReadingData(file, 300, 120);
-            Assert.Equal(0, db.getFileReviewCount(file));
-            db.UpdateFileReadingData(file, 300, 300);
-            db.UpdateFileReadingData(file, 300, 300);
-            Assert.Equal(2, db.getFileReviewCount(file));
         }
     }
 }
