@@ -627,8 +627,9 @@ namespace PELRARA
                     while (dataReader.Read())
                     {
                         // GetFullPath makes relative and absolute forms of the same path compare
-                        // equal. Only the first match is used.
-                        if (Path.GetFullPath((dataReader["Path"]).ToString()) == Path.GetFullPath(pkgPath))
+                        // equal. Only the first match is used. Packages named in one PkgInfo share a
+                        // path, so the name must match too.
+                        if (Path.GetFullPath((dataReader["Path"]).ToString()) == Path.GetFullPath(pkgPath) && dataReader["Name"].ToString() == name)
                         {
                             var macAddress = Utils.GetMACAddress();
                             // Dates are stored as MAC-encrypted, Base64 text of milliseconds since

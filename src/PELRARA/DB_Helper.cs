@@ -1813,6 +1813,19 @@ namespace PELRARA
         }
 
         /// <summary>
+        /// Records a downloadable package (its name, base URL and local folder) unless one with
+        /// this name is there.
+        /// </summary>
+        public bool addOnlinePackage(TBL_ONLINE_PACKAGE onlinePackage)
+        {
+            if (getOnlinePackageByName(onlinePackage.package_name) != null)
+                return true;
+            return executeNonQuery("INSERT INTO " + ONLINE_PACKAGE_TABLE_NAME + " (" + TBL_ONLINE_PACKAGE.COLUMN_NAMES.package_name + ", " + TBL_ONLINE_PACKAGE.COLUMN_NAMES.package_base_url + ", "
+                + TBL_ONLINE_PACKAGE.COLUMN_NAMES.PackageLocalPath + ") VALUES (@name, @baseUrl, @localPath)",
+                new string[] { "@name", "@baseUrl", "@localPath" }, new object[] { onlinePackage.package_name ?? "", onlinePackage.package_base_url ?? "", onlinePackage.PackageLocalPath ?? "" });
+        }
+
+        /// <summary>
         /// Reads the media row the reader is on, key and token decrypted.
         /// </summary>
         private MediaRecord readMediaRecord(SQLiteDataReader reader, string macAddress)

@@ -18,7 +18,8 @@ namespace PELRARA
     ///   &lt;Package Name="Physics" Token="..." SecurityKey="..." StartDate="1735689600000" ExpiryDate="" /&gt;
     /// &lt;/Packages&gt;
     /// </code>
-    /// Dates are milliseconds since the epoch; either may be empty. A package's content lies in
+    /// Dates are milliseconds since the epoch; either may be empty. An online package also carries
+    /// BaseUrl="http://...", the server its files are downloaded and streamed from. A package's content lies in
     /// &lt;folder&gt;\&lt;Name&gt;\, the tests in &lt;folder&gt;\.tests\, as FoldersNFilesAdapter shows them.
     /// </summary>
     public static class PackageImporter
@@ -30,6 +31,7 @@ namespace PELRARA
             public string SecurityKey;
             public string StartDate;
             public string ExpiryDate;
+            public string BaseUrl;
         }
 
         /// <summary>
@@ -56,7 +58,8 @@ namespace PELRARA
                 Token = ((string)p.Attribute("Token") ?? "").Trim(),
                 SecurityKey = ((string)p.Attribute("SecurityKey") ?? "").Trim(),
                 StartDate = ((string)p.Attribute("StartDate") ?? "").Trim(),
-                ExpiryDate = ((string)p.Attribute("ExpiryDate") ?? "").Trim()
+                ExpiryDate = ((string)p.Attribute("ExpiryDate") ?? "").Trim(),
+                BaseUrl = ((string)p.Attribute("BaseUrl") ?? "").Trim()
             }).ToList();
         }
 
@@ -82,6 +85,10 @@ namespace PELRARA
             int packageId = db.addPackage(new Package(entry.Name, folder, Utils.Millis.ToString(), true, "Imported", entry.StartDate, entry.ExpiryDate, ""));
             if (!db.isSecurityKeyExists(entry.Token))
                 db.insertTokenDetails(entry.Token, entry.SecurityKey);
+            // A package with a BaseUrl is an online package: the browser downloads and streams its
+            // missing files from there.
+            if (entry.BaseUrl != "")
+                db.addOnlinePackage(new TBL_ONLINE_PACKAGE { package_name = entry.Name, package_base_url = entry.BaseUrl, PackageLocalPath = folder });
 
             ServerSettings ss = db.getServerSettings();
             if (ss == null)

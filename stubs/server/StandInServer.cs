@@ -4,7 +4,8 @@
 // the program reads, from its own small data file (data.json), and keeps what the program writes
 // (registration, password change, scores, time spent, video progress, MAC update) in memory and in
 // that file. It also serves the player page (HLSPlayerUrl), empty HLS playlists for its videos and
-// live streams, and one-page PDFs for its documents.
+// live streams, one-page PDFs for its documents, and the files of the folders "Shield_Content(DND)"
+// (online packages' content) and "downloads" (the app update's installer) beside its data file.
 // It issues no licences: the licence calls always refuse, whatever is asked.
 using System;
 using System.Collections.Generic;
@@ -122,6 +123,11 @@ namespace ShieldServer
                     {
                         type = "application/pdf";
                         bytes = Pdf((string)Document(Path.GetFileNameWithoutExtension(part[2]))["file_name"]);
+                    }
+                    else if (part.Length > 2 && (part[1] == "Shield_Content(DND)" || part[1] == "downloads"))
+                    {
+                        type = "application/octet-stream";
+                        bytes = FileBeside(part[1], path.Substring(part[1].Length + 2));
                     }
                 }
                 if (text == null && bytes == null)
@@ -408,6 +414,14 @@ namespace ShieldServer
                 pdf.Append(offset.ToString("D10")).Append(" 00000 n \n");
             pdf.Append("trailer\n<< /Size ").Append(objects.Length + 1).Append(" /Root 1 0 R >>\nstartxref\n").Append(xref).Append("\n%%EOF\n");
             return Encoding.ASCII.GetBytes(pdf.ToString());
+        }
+
+        // A file of the folder of this name beside the data file, or null: nothing outside that folder.
+        byte[] FileBeside(string folder, string relativePath)
+        {
+            string root = Path.Combine(Path.GetDirectoryName(Path.GetFullPath(dataFile)), folder) + Path.DirectorySeparatorChar;
+            string file = Path.GetFullPath(Path.Combine(root, relativePath.Replace('/', Path.DirectorySeparatorChar)));
+            return file.StartsWith(root, StringComparison.OrdinalIgnoreCase) && File.Exists(file) ? File.ReadAllBytes(file) : null;
         }
 
         JArray Arr(string name) => (JArray)data[name];

@@ -99,16 +99,43 @@ namespace SHIELD.Tests
             Assert.Equal(opens ? null : "Package not accessible!", result.Caption);
         }
 
-        [Theory]
-        [InlineData("1736942400000", "1768478400000", "15-01-2025", "15-01-2026")]
-        [InlineData("", "1768478400000", "", "15-01-2026")]
-        public void StartAndExpiryDatesAreListedEachInItsOwnPlace(string start, string expiry, string shownStart, string shownExpiry)
+        [Fact]
+        public void PackagesOfOneFolderListEachItsOwnDatesInTheirPlaces()
         {
-            // The lookup matches the package by its path, so each case has its own folder.
-            string folder = NewFolder("dates-" + start);
-            DB_Helper.getInstance().addPackage(new Package("Dates", folder, "", true, "", start, expiry, ""));
+            string folder = NewFolder("dates");
+            DB_Helper.getInstance().addPackage(new Package("Dates A", folder, "", true, "", "1736942400000", "1768478400000", ""));
+            DB_Helper.getInstance().addPackage(new Package("Dates B", folder, "", true, "", "", "1768478400000", ""));
 
-            Assert.Equal(new[] { shownStart, shownExpiry }, DB_Helper.getInstance().getStartNExpiryDate("Dates", folder));
+            Assert.Equal(new[] { "15-01-2025", "15-01-2026" }, DB_Helper.getInstance().getStartNExpiryDate("Dates A", folder));
+            Assert.Equal(new[] { "", "15-01-2026" }, DB_Helper.getInstance().getStartNExpiryDate("Dates B", folder));
+        }
+
+        [Fact]
+        public void AnOnlinePackageIsRecordedOnceAndItsMissingFilesDownloadFromItsServer()
+        {
+            string folder = NewFolder("online-media");
+            File.WriteAllText(Path.Combine(folder, "PkgInfo.xml"),
+                "<Packages><Package Name=\"Online\" Token=\"ONLINE-TOKEN\" SecurityKey=\"ONLINE-KEY\" StartDate=\"\" ExpiryDate=\"\" BaseUrl=\"http://127.0.0.1:" + TestEnvironment.Port + "\" /></Packages>");
+            string served = Path.Combine(TestEnvironment.Folder, "Shield_Content(DND)", "Online", "Unit 1");
+            Directory.CreateDirectory(served);
+            File.WriteAllText(Path.Combine(served, "waves.pdf"), "wave equation");
+
+            PackageImporter.AddPackages(folder, "PkgInfo.xml");
+            PackageImporter.AddPackages(folder, "PkgInfo.xml");
+
+            Assert.Equal(1, Count(DB_Helper.ONLINE_PACKAGE_TABLE_NAME, TBL_ONLINE_PACKAGE.COLUMN_NAMES.package_name, "Online"));
+            TBL_ONLINE_PACKAGE pkg = DB_Helper.getInstance().getOnlinePackageByName("Online");
+            Assert.Equal(folder, pkg.PackageLocalPath);
+            // What FoldersNFilesAdapter's Download button does with a file of the package.
+            string downloadTo = Path.Combine(folder, ".temp");
+            foreach (string name in new[] { "waves.pdf", "missing.pdf" })
+            {
+                string tempPath = Sep + "Unit 1" + Sep + name;
+                var dnl = new PELRARA.Helpers.MyDownloader(pkg.package_base_url + string.Concat("/Shield_Content(DND)/" + pkg.package_name + "/", tempPath).Replace("\\", "/").Replace("//", "/"), downloadTo, 8);
+                dnl.startDownload();
+                Assert.Equal(name == "waves.pdf" ? "DownloadEnded" : "DownloadFailed", dnl.downloadStatus);
+            }
+            Assert.Equal("wave equation", File.ReadAllText(Path.Combine(downloadTo, "waves.pdf")));
         }
 
         [Fact]
