@@ -209,13 +209,12 @@ namespace Unosquare.Labs.EmbedIO.Modules
     [AttributeUsage(AttributeTargets.Method)]
     public class WebApiHandlerAttribute : Attribute
     {
+        // Every handler answers any verb: the program's one handler is asked with GET.
         public WebApiHandlerAttribute(HttpVerbs verb, string route)
         {
-            Verb = verb;
             Route = route;
         }
 
-        public HttpVerbs Verb { get; }
         public string Route { get; }
     }
 

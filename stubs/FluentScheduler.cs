@@ -28,11 +28,6 @@ namespace FluentScheduler
         {
             Interval = TimeSpan.FromHours(Every);
         }
-
-        public void Minutes()
-        {
-            Interval = TimeSpan.FromMinutes(Every);
-        }
     }
 
     public class Registry

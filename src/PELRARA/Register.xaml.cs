@@ -6,13 +6,16 @@ using System.Windows;
 namespace PELRARA
 {
     /// <summary>
-    /// Interaction logic for Register.xaml: registers a student with the server and goes back to a new Login on success.
+    /// Interaction logic for Register.xaml: registers a student with the server. Login closed itself
+    /// when it opened this window, so a new Login opens whenever this one closes (on Closing, before
+    /// the app would end with its last window).
     /// </summary>
     public partial class Register : Window
     {
         public Register()
         {
             InitializeComponent();
+            Closing += (a, b) => new Login();
         }
 
         private void btnRegister_Click(object sender, RoutedEventArgs e)
@@ -38,10 +41,7 @@ namespace PELRARA
 
                 MessageBox.Show(result["Message"], "Register");
                 if (result["Status"] == "success")
-                {
-                    new Login();
                     Close();
-                }
             }
             catch (Exception ex)
             {

@@ -14,29 +14,16 @@ namespace SHIELD
     public static class WebApiCall
     {
         /// <summary>
-        /// Sends a request with the given method to url, with data as its body (none when empty)
-        /// and contentType when given, and returns the body of the answer. An answer with an
-        /// error status still returns its body; a failure without an answer throws.
+        /// Sends a request with the given method to url, its values in the query string (every
+        /// caller passes no data or content type), and returns the body of the answer. An answer
+        /// with an error status still returns its body; a failure without an answer throws.
         /// </summary>
         public static string Post(string url, string data, string contentType, string method)
         {
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
             request.Method = method;
-            if (!string.IsNullOrEmpty(contentType))
-                request.ContentType = contentType;
-            if (!string.IsNullOrEmpty(data))
-            {
-                byte[] bytes = Encoding.UTF8.GetBytes(data);
-                request.ContentLength = bytes.Length;
-                using (Stream stream = request.GetRequestStream())
-                {
-                    stream.Write(bytes, 0, bytes.Length);
-                }
-            }
-            else if (method != "GET")
-            {
+            if (method != "GET")
                 request.ContentLength = 0;
-            }
 
             WebResponse response;
             try

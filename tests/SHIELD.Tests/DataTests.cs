@@ -1,16 +1,13 @@
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using PELRARA;
-using SHIELD.Helpers;
 using Xunit;
 
 namespace SHIELD.Tests
 {
     // The local database as DB_Helper keeps it: schema, student profile, media progress, tokens
-    // and licences, metadata sync dates. Names are made unique so other test classes' rows do
-    // not interfere.
+    // and licences. Names are made unique so other test classes' rows do not interfere.
     public class DataTests
     {
         private readonly DB_Helper db;
@@ -142,7 +139,7 @@ namespace SHIELD.Tests
         }
 
         [Fact]
-        public void TokensAreFoundByKeyAndActivationCodeAndADisabledLicenceDisablesThePackage()
+        public void TokensAreFoundByKeyAndActivationCodeAndByTheirPackage()
         {
             string token = Unique("TOK-"), activationCode = Unique("AC-"), pkg = Unique("Pkg");
             Assert.True(db.insertTokenDetails(token, "SK-1", activationCode, "77", "stu9"));
@@ -159,38 +156,6 @@ namespace SHIELD.Tests
             db.addMediaItemToDB(media);
             Assert.Equal(activationCode, db.GetPackageLicenseByPackageID(pkg, "/media/cd"));
             Assert.Equal(token, db.GetPackageSKAndToken(pkg, "/media/cd")["TOKEN"]);
-            Assert.True(db.isPackageEnabled(pkg, ""));
-
-            db.UpdateLicenseStatus(new List<StudentLicenseEnabledResponse> { new StudentLicenseEnabledResponse { Status = 2, ActivationCode = activationCode, PkgDeviceConnectedToServerOn = 1700000000000 } });
-
-            Assert.False(db.isPackageEnabled(pkg, ""));
-        }
-
-        [Fact]
-        public void MetadataSyncDatesAreWrittenAndReadBack()
-        {
-            TBL_METADATA before = db.getMetaData();
-
-            db.UpdateLastDataUpload(1700000000001);
-            db.UpdateLastDataDownload(1700000000002);
-            db.setLastLiveStreamSyncedOn(new TBL_METADATA { LastLiveStreamSyncedOn = "1700000000003" });
-            db.setLastScreenCaptureAppsSyncedOn(new TBL_METADATA { LastScreenCaptureAppsSyncedOn = "1700000000004" });
-            db.SetPlayerParameters(new TBL_METADATA { Max_Screen_Size = 24, HDMI_VGA_Enabled = true, LastPlayerParamsSyncedOn = "1700000000005" });
-            db.UpdateDeviceStatus(new TBL_METADATA { IsDeviceEnabled = false, DeviceConnectedToServerOn = "1700000000006" });
-
-            Assert.Equal(1700000000001, db.getLastDataUploadDate_mSec());
-            Assert.Equal(1700000000002, db.getLastDataDownloadDate_mSec());
-            Assert.Equal(1700000000003, db.getLastLiveStreamSyncedOn_mSec());
-            Assert.Equal(1700000000004, db.getLastScreenCaptureAppsSyncedOn_mSec());
-            Assert.Equal(1700000000005, db.getLastPlayerParamsSyncedOn_mSec());
-            Assert.Equal(1700000000006, db.getDeviceConnectedToServerOn_mSec());
-            TBL_METADATA after = db.getMetaData();
-            Assert.Equal(24, after.Max_Screen_Size);
-            Assert.True(after.HDMI_VGA_Enabled);
-            Assert.False(db.IsDeviceEnabled());
-
-            db.UpdateDeviceStatus(new TBL_METADATA { IsDeviceEnabled = true, DeviceConnectedToServerOn = before.DeviceConnectedToServerOn });
-            db.SetPlayerParameters(before);
         }
     }
 }

@@ -47,9 +47,7 @@ namespace SHIELD.Tests
             Assert.Equal("stu1001", right[LoginIdNode]);
 
             var wrong = OfflineLogin("stu1001", "wrong-password");
-            if (wrong.Count == 1)
-                wrong.Add("Valid", "");
-            Assert.NotEqual("true", wrong["Valid"]);
+            Assert.Equal("false", wrong["Valid"]);
             Assert.NotEmpty(wrong["Message"]);
         }
 
@@ -61,10 +59,9 @@ namespace SHIELD.Tests
             Assert.Equal("Asha Rao", right["user_name"]);
             Assert.Equal("asha.rao@mail.example", right["user_email"]);
 
+            // Login takes a one-entry answer as a refusal and shows its errorMessage.
             var wrong = WebLogin("stu1001", "wrong-password");
-            if (wrong.Count == 1)
-                wrong.Add(LoginIdNode, "");
-            Assert.Equal("", wrong[LoginIdNode]);
+            Assert.Equal(new[] { "errorMessage" }, wrong.Keys);
             Assert.NotEmpty(wrong["errorMessage"]);
         }
     }

@@ -94,6 +94,9 @@ namespace SHIELD.Tests
             Assert.False(review.LoadAttempt(TestPlayerModel.STATUS_PAUSED));
             Assert.True(review.LoadAttempt(TestPlayerModel.STATUS_FINISHED));
             Assert.Equal(2, review.SelectedOptions[0]);
+
+            new TestPlayerModel(SamplePaper, filePath).Finish();
+            Assert.Equal(2, db.getTEST("TT-SAMPLE-1").AttemptedCount);
         }
     }
 }
