@@ -143,6 +143,8 @@ namespace PELRARA
                 }
 
                 dataReader.Close();
+                if (tmpData == null)
+                    return null;
                 string result = eaft.decrypter.utils.Utils.commonDecryptionWithMac(Convert.FromBase64String(tmpData), Utils.GetMACAddress());
                 return result;
 
@@ -526,7 +528,7 @@ namespace PELRARA
                 conn = new Finisar.SQLite.SQLiteConnection(ConnectionString2);
                 conn.Open();
                 float readingScore = 0;
-                string query = "SELECT ROUND((SUM(completedDuration) / sum(TotalDuration)) * 100, 2) as ReadingScore from " + MEDIA_TABLE_NAME;
+                string query = "SELECT ROUND((SUM(completedDuration) * 1.0 / sum(TotalDuration)) * 100, 2) as ReadingScore from " + MEDIA_TABLE_NAME;
                 command = conn.CreateCommand();
                 command.CommandText = query;
                 command.CommandTimeout = 0;
@@ -569,7 +571,7 @@ namespace PELRARA
                 conn = new Finisar.SQLite.SQLiteConnection(ConnectionString2);
                 conn.Open();
                 float readingScore = 0;
-                string query = "SELECT ROUND((SUM(completedDuration) / sum(TotalDuration)) * 100, 2) as ReadingScore from " + MEDIA_TABLE_NAME;
+                string query = "SELECT ROUND((SUM(completedDuration) * 1.0 / sum(TotalDuration)) * 100, 2) as ReadingScore from " + MEDIA_TABLE_NAME;
                 command = conn.CreateCommand();
                 command.CommandText = query;
                 command.CommandTimeout = 0;

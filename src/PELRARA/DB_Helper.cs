@@ -348,8 +348,7 @@ namespace PELRARA
             }
         }
         /// <summary>
-        /// Unlike the other methods, this one has no finally block, and it catches every exception
-        /// type.
+        /// Unlike the other methods, this one catches every exception type.
         /// </summary>
         public bool UpdateCompletedDuration(MediaRecord media)
         {
@@ -374,6 +373,12 @@ namespace PELRARA
             catch (Exception e)
             {
                 return false;
+            }
+            finally
+            {
+                Conn.Close();
+                Conn = null;
+                command = null;
             }
         }
         /// <summary>
@@ -401,6 +406,12 @@ namespace PELRARA
             catch (Exception e)
             {
                 return false;
+            }
+            finally
+            {
+                Conn.Close();
+                Conn = null;
+                command = null;
             }
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.InteropServices;
+using System.Text;
 using PELRARA;
 using Xunit;
 
@@ -33,6 +35,23 @@ namespace SHIELD.Tests
                 command.CommandText = sql;
                 return command.ExecuteScalar();
             }
+        }
+
+        [DllImport("libc")]
+        private static extern int readlink(string path, byte[] buffer, int size);
+
+        // The handles this process holds open on the database file (Linux's /proc/self/fd).
+        private static int HandlesOnDatabase()
+        {
+            int count = 0;
+            foreach (string fd in Directory.GetFiles("/proc/self/fd"))
+            {
+                var target = new byte[4096];
+                int length = readlink(fd, target, target.Length);
+                if (length > 0 && Encoding.UTF8.GetString(target, 0, length) == DB_Helper.DB_NAME)
+                    count++;
+            }
+            return count;
         }
 
         private static MediaRecord Media(string filePath, string courseName = "", string topicId = "", string type = "", int completed = 0, string key = "key", string token = "token")
@@ -71,6 +90,7 @@ namespace SHIELD.Tests
             Assert.Equal("stu9", db.getStudentProfile(null).getLoginID());
             Assert.Null(db.getStudentProfile("someone-else"));
             Assert.Equal("Pass@9", db.getStudentLoginPassword("stu9"));
+            Assert.Null(db.getStudentLoginPassword("someone-else"));
             Assert.NotEqual("Pass@9", StoredValue("SELECT Password FROM " + DB_Helper.PROFILE_TABLE_NAME));
 
             Assert.True(db.deleteStudentProfile());
@@ -119,6 +139,8 @@ namespace SHIELD.Tests
             Assert.Equal(120, db.getFileReadingStatus(folder + "a.pdf").completedDuration);
             Assert.Equal(0, db.getFileReadingStatus(folder + "missing.pdf").completedDuration);
             Assert.Equal(70, db.getReadingProgressForFolderPath(folder));
+            // Partly read files give a reading score between 0 and 100.
+            Assert.InRange(db.GetReadingScore(), 1, 99);
         }
 
         [Fact]
@@ -132,10 +154,15 @@ namespace SHIELD.Tests
             db.addMediaItemToDB(Media("Lecture 2", course, "8", "video", 90, key));
             db.addMediaItemToDB(Media("Lecture 3", course, "8", "video", 30, key));
 
-            Assert.True(db.DeleteDuplicateMediaIfCompleteDurationIsZero(video));
+            int handles = HandlesOnDatabase();
 
-            Assert.Equal(new[] { 90 }, db.Get_media().Where(m => m.courseName == course && m.filePath == "Lecture 2").Select(m => m.completedDuration));
-            Assert.Equal(120, DB_Helper.GetCourseDuration().Single(m => m.key == key).completedDuration);
+            Assert.True(db.DeleteDuplicateMediaIfCompleteDurationIsZero(video));
+            video.completedDuration = 150;
+            Assert.True(db.UpdateCompletedDuration(video));
+
+            Assert.Equal(handles, HandlesOnDatabase());
+            Assert.Equal(new[] { 150 }, db.Get_media().Where(m => m.courseName == course && m.filePath == "Lecture 2").Select(m => m.completedDuration));
+            Assert.Equal(180, DB_Helper.GetCourseDuration().Single(m => m.key == key).completedDuration);
         }
 
         [Fact]
