@@ -21,12 +21,12 @@ namespace SHIELD.Helpers
                 var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataUploadMaxDays")));
                 if (ts.TotalDays >= stringValue || IsForcedSync == true)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+                    System.Threading.Tasks.Task.Run(() => {
                         if (SubmitTestResults())
                         {
                             PELRARA.DB_Helper.getInstance().UpdateLastDataUpload(currentTime);
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
@@ -51,6 +51,7 @@ namespace SHIELD.Helpers
                         String url = "http://" + serverSettings.getIP() + ":" + serverSettings.getPort().ToString() + "/Service.asmx/" + PELRARA.Utils.WebServiceMethods.SubmitTestResults + "?";
                         String Parameters = "";
                         PELRARA.TESTS_SCORES_TABLE testScore = null;
+                        bool sent = false;
                         for (int i = 0; i < testScores.Count; i++)
                         {
                             try
@@ -74,6 +75,7 @@ namespace SHIELD.Helpers
                                 PELRARA.Utils.GenericNode genericNode = new PELRARA.Utils.GenericNode(xe);
 
                                 Dictionary<string, string> responseDict = genericNode.getResult();
+                                sent = true;
 
                                 if (responseDict["Status"].Trim().ToLower().Equals("success"))
                                 {
@@ -87,7 +89,7 @@ namespace SHIELD.Helpers
                             }
                         }
 
-                        return true;
+                        return sent;
                     }
                 }
             }
@@ -138,16 +140,17 @@ namespace SHIELD.Helpers
                 var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays")));
                 if (ts.TotalDays >= stringValue || IsForcedSync == true)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+                    System.Threading.Tasks.Task.Run(() => {
                         if (GetStudentDashboardTestDetails())
                         {
                             PELRARA.DB_Helper.getInstance().UpdateLastDataDownload(currentTime);
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
             {
+                PELRARA.Utils.LogFile(ex.ToString(), "DownloadData", "");
             }
         }
 
@@ -202,6 +205,7 @@ namespace SHIELD.Helpers
                         }
                         catch (Exception ex)
                         {
+                            PELRARA.Utils.LogFile(ex.ToString(), "Exception ", "Student Test Results");
                         }
                     }
                 }
@@ -344,9 +348,9 @@ namespace SHIELD.Helpers
                 TimeSpan lts = TimeSpan.FromMilliseconds(licenseTimeDiff);
                 if (lts.TotalHours >= stringValue || IsForcedSync == true)
                 {
-                    Application.Current.Dispatcher.BeginInvoke(new Action(() => {
+                    System.Threading.Tasks.Task.Run(() => {
                         CheckStudentLicenseEnabled();
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
@@ -486,7 +490,7 @@ namespace SHIELD.Helpers
                 var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
                 if (ts.TotalHours >= stringValue || IsForcedSync == true)
                 {
-                    Application.Current.Dispatcher.Invoke(new Action(() => {
+                    System.Threading.Tasks.Task.Run(() => {
                         try
                         {
                             if (PELRARA.Utils.CheckNetworkConnectivity(true))
@@ -529,7 +533,7 @@ namespace SHIELD.Helpers
                         catch (Exception ex)
                         {
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
@@ -547,7 +551,7 @@ namespace SHIELD.Helpers
                 var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
                 if (ts.TotalHours >= stringValue || IsForcedSync == true)
                 {
-                    Application.Current.Dispatcher.Invoke(new Action(() => {
+                    System.Threading.Tasks.Task.Run(() => {
                         try
                         {
                             if (PELRARA.Utils.CheckNetworkConnectivity(true))
@@ -629,7 +633,7 @@ namespace SHIELD.Helpers
                         catch (Exception ex)
                         {
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
@@ -648,7 +652,7 @@ namespace SHIELD.Helpers
                 var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
                 if (ts.TotalHours >= stringValue || IsForcedSync == true)
                 {
-                    Application.Current.Dispatcher.Invoke(new Action(() => {
+                    System.Threading.Tasks.Task.Run(() => {
                         try
                         {
                             if (PELRARA.Utils.CheckNetworkConnectivity(true))
@@ -716,7 +720,7 @@ namespace SHIELD.Helpers
                         catch (Exception ex)
                         {
                         }
-                    }));
+                    });
                 }
             }
             catch (Exception ex)
