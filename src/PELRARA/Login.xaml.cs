@@ -34,7 +34,7 @@ namespace PELRARA
             try
             {
                 InitializeComponent();
-                if (settings.getIP() == "" || settings.getIP() == null && settings.getPort() == 0)
+                if (settings == null || settings.getIP() == "" || settings.getIP() == null || settings.getPort() == 0)
                 {
                     ServiceUrl = "http://" + AppSettings.GetValueForKey("App2.config", "IPAddress") + ":" + AppSettings.GetValueForKey("App2.config", "Port") + "/Service.asmx/GetBaseAPI";
                     getMethodUrl = "http://" + AppSettings.GetValueForKey("App2.config", "IPAddress") + ":" + AppSettings.GetValueForKey("App2.config", "Port") + "/Service.asmx/GetMethod";
@@ -223,7 +223,7 @@ namespace PELRARA
                 var lg = txtLoginId.Text.ToString();
                 var pwd = txtPwd.Password.ToString();
 
-                string post_Data = "studentLoginId=" + lg + "&pwd=" + java.net.URLEncoder.encode(pwd, "UTF-8");
+                string post_Data = "studentLoginId=" + java.net.URLEncoder.encode(lg, "UTF-8") + "&pwd=" + java.net.URLEncoder.encode(pwd, "UTF-8");
                 Utils utils = new Utils();
                 ServerSettings server_settings = DB_Helper.getInstance().getServerSettings();
 
@@ -239,7 +239,7 @@ namespace PELRARA
                 pb.Show();
                 isPopUpActive = true;
 
-                if ((server_settings.getIP() != ""|| server_settings.getIP() != null) && server_settings.getPort() != 0)
+                if ((server_settings.getIP() != "" && server_settings.getIP() != null) && server_settings.getPort() != 0)
                 {
                     ServiceUrl = "http://" + server_settings.getIP() + ":" + server_settings.getPort() + "/Service.asmx/GetBaseAPI";
                     getMethodUrl = "http://" + server_settings.getIP() + ":" + server_settings.getPort() + "/Service.asmx/GetMethod";
@@ -262,7 +262,7 @@ namespace PELRARA
 
                 if (isDashboardWeb == "true")
                 {
-                    url = string.Format("{2}" + CheckLoginMethod + "?username={0}&password={1}", txtLoginId.Text, txtPwd.Password, baseUrl);
+                    url = string.Format("{2}" + CheckLoginMethod + "?username={0}&password={1}", java.net.URLEncoder.encode(txtLoginId.Text, "UTF-8"), java.net.URLEncoder.encode(txtPwd.Password, "UTF-8"), baseUrl);
                     worker.DoWork += new DoWorkEventHandler(utils.Post);
                     worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(worker_LoginCompleted);
                     worker.RunWorkerAsync(argument: url);
@@ -318,7 +318,7 @@ namespace PELRARA
                            
                             if (old_pwd != "")
                             {
-                                string post_Data2 = "oldpassword=" + old_pwd + "&newpassword=" + pwd + "&StudentLoginId=" + loginID;
+                                string post_Data2 = "oldpassword=" + java.net.URLEncoder.encode(old_pwd, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(pwd, "UTF-8") + "&StudentLoginId=" + java.net.URLEncoder.encode(loginID, "UTF-8");
                                 url = "http://" + settings.getIP() + ":" + settings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword + "?" + post_Data2;
                             }
 
@@ -385,7 +385,7 @@ namespace PELRARA
                                 string old_pwd = Adapter.studentOldPassword_Adapater;
                                 if (old_pwd != "")
                                 {
-                                    string post_Data2 = "oldpassword=" + old_pwd + "&newpassword=" + pwd + "&StudentLoginId=" + loginid;
+                                    string post_Data2 = "oldpassword=" + java.net.URLEncoder.encode(old_pwd, "UTF-8") + "&newpassword=" + java.net.URLEncoder.encode(pwd, "UTF-8") + "&StudentLoginId=" + java.net.URLEncoder.encode(loginid, "UTF-8");
                                     var   url2 = "http://" + settings.getIP() + ":" + settings.getPort() + "/Service.asmx/" + Utils.WebServiceMethods.changeStudentPassword + "?" + post_Data2;
                                     worker.DoWork += new DoWorkEventHandler(utils.callWebService);
                                     worker.RunWorkerAsync(argument: url2);
