@@ -188,7 +188,7 @@ namespace PELRARA
                         try
                         {
                             if (Directory.Exists(destin))
-                                Directory.Delete(destin);
+                                Directory.Delete(destin, true);
                         }
                         catch (Exception ex)
                         {
@@ -250,23 +250,24 @@ namespace PELRARA
                                 }
                                 catch (Exception ex)
                                 {
-
+                                    downloadedFilesCount--;
                                 }
                             }
                             try
                             {
                                 if (Directory.Exists(destin))
-                                    Directory.Delete(destin);
+                                    Directory.Delete(destin, true);
                             }
                             catch (Exception ex)
                             {
                             }
-                            allDownloaded = true;
+                            allDownloaded = downloadedFilesCount == filesList.Count;
                         }
                     };
                     worker.RunWorkerCompleted += (a, b) =>
                     {
-                        popup.Close();
+                        if (popup != null)
+                            popup.Close();
                         popup = null;
                         if (allDownloaded)
                         {
@@ -555,7 +556,7 @@ namespace PELRARA
                 if (tokenSource_fileServeSite != null)
                     tokenSource_fileServeSite.Cancel();
                 if (task_fileServeSite != null)
-                    task_fileServeSite.Wait();
+                    try { task_fileServeSite.Wait(); } catch (AggregateException) { }
                 if (serverWorkerForFileServe != null)
                 {
                     serverWorkerForFileServe.CancelAsync();
@@ -563,11 +564,13 @@ namespace PELRARA
                     serverWorkerForFileServe = null;
                 }
 
-                tokenSource_hlsPlayerSite.Cancel();
-                task_hlsPlayerSite.Wait();
-                serverWorkerForHlsPlayer.CancelAsync();
+                if (tokenSource_hlsPlayerSite != null)
+                    tokenSource_hlsPlayerSite.Cancel();
+                if (task_hlsPlayerSite != null)
+                    try { task_hlsPlayerSite.Wait(); } catch (AggregateException) { }
                 if (serverWorkerForHlsPlayer != null)
                 {
+                    serverWorkerForHlsPlayer.CancelAsync();
                     serverWorkerForHlsPlayer.Dispose();
                     serverWorkerForHlsPlayer = null;
                 }
@@ -705,19 +708,17 @@ namespace PELRARA
                         };
                         serverWorkerForHlsPlayer.RunWorkerAsync();
                         playerUrl = $"{hlsPlayerSiteUrl}/index.html";
+                        while (true)
+                        {
+                            if ((IsPlayerSiteRunning && IsFileServerRunning) || stopPreparingStream)
+                                break;
+                            System.Threading.Thread.Sleep(100);
+                        }
                     }
                 };
 
                 worker.RunWorkerCompleted += (sender, e) =>
                 {
-                    if (streamType == "offline")
-                    {
-                        while (true)
-                        {
-                            if ((IsPlayerSiteRunning && IsFileServerRunning) || stopPreparingStream)
-                                break;
-                        }
-                    }
                     popup.Close();
                     isPopUpActive = false;
 
@@ -946,6 +947,9 @@ namespace PELRARA
             MediaRecord mediaRecord = DB_Helper.getInstance().getMediaRecord(filePath);
             if (mediaRecord == null)
             {
+                try { Utils.DeleteExtension(extension); } catch { }
+                try { Directory.Delete(tempPath); } catch { }
+                try { Directory.Delete(backupFolder1); } catch { }
                 e.Result = -2;
                 return;
             }
@@ -963,6 +967,9 @@ namespace PELRARA
 
             if (int_MAC_ADDRESS != key)
             {
+                try { Utils.DeleteExtension(extension); } catch { }
+                try { Directory.Delete(tempPath); } catch { }
+                try { Directory.Delete(backupFolder1); } catch { }
                 e.Result = -1;
                 return;
             }
@@ -1185,7 +1192,9 @@ namespace PELRARA
                         try
                         {
                             XmlSerializer deserializer = new XmlSerializer(typeof(SHIELD.TestPaper.Test), new XmlRootAttribute("Test"));
-                            SHIELD.TestPaper.Test test = (SHIELD.TestPaper.Test)deserializer.Deserialize(new XmlTextReader(finalFilePath));
+                            SHIELD.TestPaper.Test test;
+                            using (XmlTextReader reader = new XmlTextReader(finalFilePath))
+                                test = (SHIELD.TestPaper.Test)deserializer.Deserialize(reader);
                             if (test != null)
                             {
                                 DateTime dt = DateTime.ParseExact(test.Tests.TestPaper.ExpiryDate, "M/d/yyyy", System.Globalization.CultureInfo.InvariantCulture);
