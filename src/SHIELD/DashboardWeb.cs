@@ -198,7 +198,7 @@ namespace SHIELD
         {
             InitializeComponent();
 
-            if (settings.getIP() == "" || settings.getIP() == null && settings.getPort() == 0)
+            if (settings.getIP() == "" || settings.getIP() == null || settings.getPort() == 0)
             {
                 ServiceUrl = "http://" + AppSettings.GetValueForKey("App2.config", "IPAddress") + ":" + AppSettings.GetValueForKey("App2.config", "Port") + "/Service.asmx/" + "GetBaseAPI";
                 getMethodUrl = "http://" + AppSettings.GetValueForKey("App2.config", "IPAddress") + ":" + AppSettings.GetValueForKey("App2.config", "Port") + "/Service.asmx/" + "GetMethod";
@@ -410,6 +410,7 @@ namespace SHIELD
                     {
                         pb.Close();
                         MessageBox.Show("No Lectures Found", "Error", MessageBoxButton.OK);
+                        return;
                     }
                     DateTime serverDatetime = WebApiCall.GetServerTime();
                     foreach (VideosList vclist1 in lectures.data.videos_list)
@@ -831,7 +832,8 @@ namespace SHIELD
 
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler((object a, RunWorkerCompletedEventArgs b) =>
                 {
-                    popup.Close();
+                    if (popup != null)
+                        popup.Close();
                     popup = null;
                     MessageBox.Show("Data synced successfully.", "Sync data", MessageBoxButton.OK, MessageBoxImage.Information);
                     IsDeviceEnabled = DB_Helper.getInstance().IsDeviceEnabled();
@@ -1075,7 +1077,7 @@ namespace SHIELD
                     if (messageBoxResult == MessageBoxResult.OK)
                     {
                         var p = System.IO.Path.Combine(new[] { fileName });
-                        Process.Start(p, "–s –v –qn");
+                        Process.Start(p, "-s -v -qn");
                         Application.Current.Shutdown();
                     }
                 }
@@ -1524,7 +1526,7 @@ namespace SHIELD
                             chosenDownloadFolder = AlternatePDFDownloadFolder;
                             MessageBox.Show("Classnotes will be downloaded and saved to folder " + AlternatePDFDownloadFolder, "Information", System.Windows.MessageBoxButton.OK);
                         }
-                        else if (Directory.Exists(AlternatePDFDownloadFolder))
+                        else if (!Directory.Exists(PDFDownloadFolder) && Directory.Exists(AlternatePDFDownloadFolder))
                             chosenDownloadFolder = AlternatePDFDownloadFolder;
                         else
                             chosenDownloadFolder = PDFDownloadFolder;
@@ -2136,6 +2138,8 @@ namespace SHIELD
                 }
 
             }
+            if (!e.Cancel && RefreshTimer != null)
+                RefreshTimer.Dispose();
         }
 
         private void Troubleshoot_Click(object sender, RoutedEventArgs e)
