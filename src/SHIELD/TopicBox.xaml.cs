@@ -27,9 +27,8 @@ namespace SHIELD
                 if (topicName.Content != null && topicName.Content is String)
                 {                    
                     double width = gridTopicName.ActualWidth;
-                    // This compares against the control's own visibility, so LIVE only takes up
-                    // width when it matches this control.
-                    if (lblLiveIndicator.Visibility == this.Visibility)
+                    // LIVE only takes up width when it is shown.
+                    if (lblLiveIndicator.Visibility == Visibility.Visible)
                     {
                         width -= lblLiveIndicator.ActualWidth;
                     }
@@ -57,16 +56,9 @@ namespace SHIELD
         {
             try
             {
-                // Uses rendered widths from the last layout, which may not reflect the new data
-                // context yet.
-                if (topicName.ActualWidth > gridTopicName.ActualWidth - lblLiveIndicator.ActualWidth)
-                {
-                    lblLongIndicator.Visibility = Visibility.Visible;
-                }
-                else
-                {
-                    lblLongIndicator.Visibility = Visibility.Hidden;
-                }
+                // The widths are those of the last layout until the new topic is laid out, so the
+                // check runs again once it is.
+                Dispatcher.BeginInvoke(new Action(() => UserControl_Loaded(this, null)), System.Windows.Threading.DispatcherPriority.Loaded);
             }
             finally
             { }

@@ -87,7 +87,9 @@ namespace SHIELD.Model
           
                 if (this.bWillBeLive)
                 {
-                    return this.dtStart.ToString("dd") + "th " + this.dtStart.ToString("MMMM") + ", " + this.dtStart.ToString("hh:mm tt");
+                    int day = this.dtStart.Day;
+                    string suffix = (day % 10 == 1 && day != 11) ? "st " : (day % 10 == 2 && day != 12) ? "nd " : (day % 10 == 3 && day != 13) ? "rd " : "th ";
+                    return day + suffix + this.dtStart.ToString("MMMM") + ", " + this.dtStart.ToString("hh:mm tt");
                 }
                 else if (this.bIsLive)
                 {
