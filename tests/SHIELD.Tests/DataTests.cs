@@ -40,10 +40,12 @@ namespace SHIELD.Tests
         [DllImport("libc")]
         private static extern int readlink(string path, byte[] buffer, int size);
 
-        // The handles this process holds open on the database file (Linux's /proc/self/fd).
+        // The handles this process holds open on the database file (Linux's /proc/self/fd; 0 elsewhere).
         private static int HandlesOnDatabase()
         {
             int count = 0;
+            if (!Directory.Exists("/proc/self/fd"))
+                return count;
             foreach (string fd in Directory.GetFiles("/proc/self/fd"))
             {
                 var target = new byte[4096];
