@@ -23,7 +23,7 @@ namespace PELRARA
         StudentProfile profile;
         string baseUrl;
         string isDashboardWeb;
-        string isProduction;
+        string isServerSettingsChangeAllowed;
         string loginidNode;
         string ServiceUrl;
         string getMethodUrl;
@@ -64,12 +64,9 @@ namespace PELRARA
                 //check If CD is connected to learning kiosk
                 if (isDashboardWeb == "false")
                 {
-                    var drivesss = DriveInfo.GetDrives().Where(drives1 => (drives1.IsReady == true && drives1.DriveType == DriveType.Fixed) || drives1.DriveType == DriveType.Removable);
-                    List<DrivesClass> drivesInfo = new List<DrivesClass>();
-                    List<DrivesClass> FinaldrivesInfo = new List<DrivesClass>();
-                    foreach (var item in drivesss)
+                    var drives = DriveInfo.GetDrives().Where(drive => (drive.IsReady == true && drive.DriveType == DriveType.Fixed) || drive.DriveType == DriveType.Removable);
+                    foreach (var item in drives)
                     {
-                        var ee= ConfigurationManager.AppSettings.Get("MediaPath");
                         if (Directory.Exists(item.ToString() + ConfigurationManager.AppSettings.Get("MediaPath")))
                         {
                             if (File.Exists(item?.ToString() + ConfigurationManager.AppSettings.Get("MediaPath") + "\\" + ConfigurationManager.AppSettings.Get("PkgInfo")))
@@ -77,8 +74,6 @@ namespace PELRARA
                                 if (!Utils.CheckNetworkConnectivity(true))
                                 {
                                     this.Show();
-                                    var mode = Convert.ToString(Application.Current.Resources["ApplicationScopeResource"]);
-                                    mode = Visibility.Hidden.ToString();
                                     MessageBoxResult re = MessageBox.Show("To use the application in Offline Mode Select Yes", "Offline/Online", MessageBoxButton.YesNo);
                                     if (re == MessageBoxResult.Yes)
                                     {
@@ -99,8 +94,8 @@ namespace PELRARA
 
                 if (isInternetAvailable)
                 {
-                    isProduction = Utils.callWebService(getMethodUrl + "?key=IsServerSettingsChangeAllowedInApp")["string"].ToLower();
-                    if (isProduction == "true")
+                    isServerSettingsChangeAllowed = Utils.callWebService(getMethodUrl + "?key=IsServerSettingsChangeAllowedInApp")["string"].ToLower();
+                    if (isServerSettingsChangeAllowed == "true")
                         ServerSetting.Visibility = Visibility.Visible;
                     else
                         ServerSetting.Visibility = Visibility.Collapsed;
@@ -115,7 +110,7 @@ namespace PELRARA
                 {
                     if (AppSettings.GetValueForKey("App2.config", "OnlinePlayerAfterLogin").ToLower() == "true")
                     {
-                        var OnlinePlayerURL = Convert.ToString(AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                        var OnlinePlayerURL = AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                         var onlineplayer = new OnlinePlayer(OnlinePlayerURL);
                         onlineplayer.Show();
                     }
@@ -130,7 +125,7 @@ namespace PELRARA
                             }
                             else
                             {
-                                var Nointernet = MessageBox.Show("No Internet Detected. Closing the Application", "No Internet");
+                                MessageBox.Show("No Internet Detected. Closing the Application", "No Internet");
                                 Application.Current.Shutdown();
                             }
 
@@ -220,8 +215,8 @@ namespace PELRARA
                     return;
                 }
 
-                var lg = txtLoginId.Text.ToString();
-                var pwd = txtPwd.Password.ToString();
+                var lg = txtLoginId.Text;
+                var pwd = txtPwd.Password;
 
                 string post_Data = "studentLoginId=" + java.net.URLEncoder.encode(lg, "UTF-8") + "&pwd=" + java.net.URLEncoder.encode(pwd, "UTF-8");
                 Utils utils = new Utils();
@@ -229,7 +224,7 @@ namespace PELRARA
 
                 if (server_settings == null)
                 {
-                    MessageBoxResult res1 = MessageBox.Show("Please enter server details, before log-in.", "Server Configuration");
+                    MessageBox.Show("Please enter server details, before log-in.", "Server Configuration");
                     return;
                 }
 
@@ -298,7 +293,7 @@ namespace PELRARA
                     if (result[loginidNode] != "")
                     {
                         this.loginID = result[loginidNode];
-                        var pwd = txtPwd.Password.ToString();
+                        var pwd = txtPwd.Password;
                         Application.Current.Resources["App_Flag_DataUploadRequired"] = true;
                         Application.Current.Resources["App_Flag_DataDownloadRequired"] = true;
                         if (Utils.CheckNetworkConnectivity(true))
@@ -330,7 +325,7 @@ namespace PELRARA
                     }
                     else
                     {
-                        MessageBoxResult res1 = MessageBox.Show(result["errorMessage"]);
+                        MessageBox.Show(result["errorMessage"]);
                     }
                 }
                 else
@@ -363,7 +358,7 @@ namespace PELRARA
                         if (result[loginidNode2] != "")
                         {
                             string loginid = result[loginidNode2];
-                            var pwd = txtPwd.Password.ToString();
+                            var pwd = txtPwd.Password;
 
                             bool is_from_cd_lms = false;
 
@@ -375,7 +370,7 @@ namespace PELRARA
                                 if (profile == null)
                                 {
                                     Utils.justLogin(true);
-                                    UpdateProfile uwindow = new UpdateProfile(loginid, pwd, is_from_cd_lms);
+                                    new UpdateProfile(loginid, pwd, is_from_cd_lms);
                                     this.Close();
                                 }
 
@@ -401,8 +396,7 @@ namespace PELRARA
                     }
                     else
                     {
-                        loginidNode2 = "Message";
-                        MessageBoxResult res1 = MessageBox.Show(result["Message"]);
+                        MessageBox.Show(result["Message"]);
                     }
                 }
                 else
@@ -425,7 +419,7 @@ namespace PELRARA
                     launchDashboard = false;
                     if (AppSettings.GetValueForKey("App2.config", "OnlinePlayerAfterLogin").ToLower() == "true")
                     {
-                        var OnlinePlayerURL = Convert.ToString(AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl"));
+                        var OnlinePlayerURL = AppSettings.GetValueForKey("App2.config", "OnlinePlayerUrl");
                         var onlineplayer = new OnlinePlayer(OnlinePlayerURL);
                         onlineplayer.Show();
                     }
@@ -433,7 +427,7 @@ namespace PELRARA
                     {
                         if (isDashboardWeb == "true")
                         {
-                            var dub = new DashboardWeb(loginID);
+                            new DashboardWeb(loginID);
                         }
                         else
                         {
@@ -518,7 +512,7 @@ namespace PELRARA
                     Utils.DisableAero(false);
                     if (!Utils.checkAeroEnabled())
                     {
-                        var res1 = MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'"
+                        MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'"
                       , "Windows Aero theme disabled!", MessageBoxButton.OK, MessageBoxImage.Hand);
                         return true;
                     }
@@ -563,7 +557,7 @@ namespace PELRARA
                 if (activeVideoRecoders.Count > 0)
                 {
                     string appNames = string.Join(",\n", activeVideoRecoders.Select(x => x.Key));
-                    MessageBoxResult mbr = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + appNames + "\nThis needs to be closed while running SHIELD.",
+                    MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + appNames + "\nThis needs to be closed while running SHIELD.",
                         "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return true;
                 }
