@@ -157,16 +157,16 @@ namespace SHIELD
         /// <summary>
         /// video url
         /// </summary>
-        VideoObject videoUrl;
+        VideoObject video;
 
         /// <summary>
         /// progress timer
         /// </summary>
         DispatcherTimer timer;
 
-        IEnumerable<MediaRecord> videoCount;
+        IEnumerable<MediaRecord> videoRecords;
 
-        IEnumerable<MediaRecord> pdfCount;
+        IEnumerable<MediaRecord> pdfRecords;
 
         LectureList lectures;
 
@@ -250,8 +250,8 @@ namespace SHIELD
                     {
                         foreach (CoursesDetailsData course in courses.data.Where(n => n.course_type == "VOD"))
                         {
-                            videoCount = DB_Helper.getInstance().Get_media().Where(n => (n.courseName == course.course_id.ToString()) && (n.type == "video") && !(n.completedDuration / 60 < n.totalDuration));
-                            course.video_done = videoCount.Count();
+                            videoRecords = DB_Helper.getInstance().Get_media().Where(n => (n.courseName == course.course_id.ToString()) && (n.type == "video") && !(n.completedDuration / 60 < n.totalDuration));
+                            course.video_done = videoRecords.Count();
                             coursesDetailsList.Add(course);
                         }
                         courseList.ItemsSource = coursesDetailsList;
@@ -313,14 +313,14 @@ namespace SHIELD
                         {
                             foreach (TopicData topic in topics.data.topic_data)
                             {
-                                pdfCount = DB_Helper.getInstance().Get_media().Where(n => n.courseName == (data.course_id.ToString()) && n.topicId == (topic.topic_id.ToString()) && n.type == "pdf" && (n.completedDuration == n.totalDuration));
-                                videoCount = DB_Helper.getInstance().Get_media().Where(n => n.courseName == (data.course_id.ToString()) && n.topicId == (topic.topic_id.ToString()) && n.type == "video" && (n.completedDuration >= 1));
+                                pdfRecords = DB_Helper.getInstance().Get_media().Where(n => n.courseName == (data.course_id.ToString()) && n.topicId == (topic.topic_id.ToString()) && n.type == "pdf" && (n.completedDuration == n.totalDuration));
+                                videoRecords = DB_Helper.getInstance().Get_media().Where(n => n.courseName == (data.course_id.ToString()) && n.topicId == (topic.topic_id.ToString()) && n.type == "video" && (n.completedDuration >= 1));
                                 if (data.purchase_status == "freetrial" && topic.seen_topic_video > 0)
                                 {
                                     topic.IsTrialVisible = Visibility.Visible;
                                 }
                                 topic.done_lecture = topic.seen_topic_video;
-                                topic.done_pdf = pdfCount.Count();
+                                topic.done_pdf = pdfRecords.Count();
                                 topic.course_id = data.course_id;
                                 topicDataList.Add(topic);
                             }
@@ -413,27 +413,27 @@ namespace SHIELD
                         return;
                     }
                     DateTime serverDatetime = WebApiCall.GetServerTime();
-                    foreach (VideosList vclist1 in lectures.data.videos_list)
+                    foreach (VideosList videoItem in lectures.data.videos_list)
                     {
-                        vclist1.Initailize();
-                        vclist1.done_video = vclist1.video_details.FirstOrDefault().user_play_time.ToString();
-                        vclist1.playpercent = vclist1.video_details.FirstOrDefault().user_play_percentage;
-                        vclist1.DtServerTime = serverDatetime;
-                        if (int.Parse(vclist1.done_video) > 0)
+                        videoItem.Initailize();
+                        videoItem.done_video = videoItem.video_details.FirstOrDefault().user_play_time.ToString();
+                        videoItem.playpercent = videoItem.video_details.FirstOrDefault().user_play_percentage;
+                        videoItem.DtServerTime = serverDatetime;
+                        if (int.Parse(videoItem.done_video) > 0)
                         {
                             if (topicData.IsTrialVisible == Visibility.Visible)
-                                vclist1.IsTrialVisible = Visibility.Visible;
+                                videoItem.IsTrialVisible = Visibility.Visible;
                         }
-                        vclist.Add(vclist1);
+                        vclist.Add(videoItem);
                     }
 
                     foreach (DocList pdf in lectures.data.doc_list)
                     {
-                        pdfCount = DB_Helper.getInstance().Get_media().Where(n => n.courseName == topicData.course_id.ToString() && n.topicId == topicData.topic_id.ToString() && n.type == "pdf" && n.filePath == (pdf.file_id.ToString()));
-                        if (pdfCount.Count() > 0)
+                        pdfRecords = DB_Helper.getInstance().Get_media().Where(n => n.courseName == topicData.course_id.ToString() && n.topicId == topicData.topic_id.ToString() && n.type == "pdf" && n.filePath == (pdf.file_id.ToString()));
+                        if (pdfRecords.Count() > 0)
                         {
-                            pdf.done_pages = pdfCount.FirstOrDefault().completedDuration.ToString();
-                            pdf.total_pages = pdfCount.FirstOrDefault().totalDuration.ToString();
+                            pdf.done_pages = pdfRecords.FirstOrDefault().completedDuration.ToString();
+                            pdf.total_pages = pdfRecords.FirstOrDefault().totalDuration.ToString();
                         }
                         else
                             pdf.total_pages = "Open PDF to get";
@@ -510,7 +510,7 @@ namespace SHIELD
                             {
                                 if (!string.IsNullOrEmpty(lecture.live_url))
                                 {
-                                    videoUrl = new VideoObject()
+                                    video = new VideoObject()
                                     {
                                         status = true,
                                         data = new VideoData
@@ -529,7 +529,7 @@ namespace SHIELD
                                     IsLightAsVideoConference = true;
                                 }
                                 else
-                                    videoUrl = JsonConvert.DeserializeObject<VideoObject>(WebApiCall.Post(baseUrl + Utils.callWebService(getMethodUrl + "?key=GetVideo")["string"] + "?&video_id=" + lecture.video_details.FirstOrDefault().video_id.ToString() + "&user_id=" + UserID + "&topic_id=" + topicData.topic_id.ToString() + "&course_type=" + cdd.purchase_status, "", "", "POST"));
+                                    video = JsonConvert.DeserializeObject<VideoObject>(WebApiCall.Post(baseUrl + Utils.callWebService(getMethodUrl + "?key=GetVideo")["string"] + "?&video_id=" + lecture.video_details.FirstOrDefault().video_id.ToString() + "&user_id=" + UserID + "&topic_id=" + topicData.topic_id.ToString() + "&course_type=" + cdd.purchase_status, "", "", "POST"));
                             }
                             else
                             {
@@ -537,12 +537,12 @@ namespace SHIELD
                                 return;
                             }
 
-                            if (videoUrl != null && videoUrl.status)
+                            if (video != null && video.status)
                             {
 
-                                if (videoUrl.data.video_url.Contains("http") && videoUrl.data.video_url.Contains("m3u8"))
+                                if (video.data.video_url.Contains("http") && video.data.video_url.Contains("m3u8"))
                                 {
-                                    MediaRecord existingRecord = DB_Helper.getInstance().getMediaRecord(videoUrl.data.video_info.video_name, courseId.ToString(), topicData.topic_id.ToString(), "video");
+                                    MediaRecord existingRecord = DB_Helper.getInstance().getMediaRecord(video.data.video_info.video_name, courseId.ToString(), topicData.topic_id.ToString(), "video");
 
                                     if (existingRecord == null)
                                     {
@@ -551,16 +551,16 @@ namespace SHIELD
                                         {
                                             //Insert Media Record to DB
                                             mediaRecord.courseName = courseId.ToString();
-                                            mediaRecord.filePath = videoUrl.data.video_info.video_name;
+                                            mediaRecord.filePath = video.data.video_info.video_name;
                                             mediaRecord.key = existKey;
                                             mediaRecord.token = token;
                                             mediaRecord.type = "video";
-                                            mediaRecord.totalDuration = videoUrl.data.video_info.duration;
+                                            mediaRecord.totalDuration = video.data.video_info.duration;
                                             mediaRecord.completedDuration = lecture.video_details.FirstOrDefault().user_play_time;
                                             mediaRecord.topicId = topicData.topic_id.ToString();
                                             DB_Helper.getInstance().addMediaItemToDB(mediaRecord);
 
-                                            fnPrepareForVideoStream(videoUrl.data.video_url, "online", mediaRecord, cdd, lecture, IsLightAsVideoConference);
+                                            fnPrepareForVideoStream(video.data.video_url, "online", mediaRecord, cdd, lecture, IsLightAsVideoConference);
 
                                         }
                                         else
@@ -576,7 +576,7 @@ namespace SHIELD
                                         if (existingRecord.completedDuration < lecture.video_details.FirstOrDefault().user_play_time)
                                             existingRecord.completedDuration = lecture.video_details.FirstOrDefault().user_play_time;
 
-                                        fnPrepareForVideoStream(videoUrl.data.video_url, "online", existingRecord, cdd, lecture, IsLightAsVideoConference);
+                                        fnPrepareForVideoStream(video.data.video_url, "online", existingRecord, cdd, lecture, IsLightAsVideoConference);
                                     }
                                 }
                                 else
@@ -631,11 +631,11 @@ namespace SHIELD
                                     List<DocList> doclist1 = new List<DocList>();
                                     foreach (DocList pdf in lectures.data.doc_list)
                                     {
-                                        pdfCount = DB_Helper.getInstance().Get_media().Where(n => n.courseName == topicData.course_id.ToString() && n.topicId == topicData.topic_id.ToString() && n.type == "pdf" && n.filePath == (pdf.file_id.ToString()));
-                                        if (pdfCount.Count() > 0)
+                                        pdfRecords = DB_Helper.getInstance().Get_media().Where(n => n.courseName == topicData.course_id.ToString() && n.topicId == topicData.topic_id.ToString() && n.type == "pdf" && n.filePath == (pdf.file_id.ToString()));
+                                        if (pdfRecords.Count() > 0)
                                         {
-                                            pdf.done_pages = pdfCount.FirstOrDefault().completedDuration.ToString();
-                                            pdf.total_pages = pdfCount.FirstOrDefault().totalDuration.ToString();
+                                            pdf.done_pages = pdfRecords.FirstOrDefault().completedDuration.ToString();
+                                            pdf.total_pages = pdfRecords.FirstOrDefault().totalDuration.ToString();
                                         }
                                         else
                                             pdf.total_pages = "Open PDF to get";
@@ -766,7 +766,7 @@ namespace SHIELD
                     if (GuestMode == "1")
                         Application.Current.Resources["App_Flag_FORCED_LOGIN"] = true;
 
-                    Login window = new Login();
+                    new Login();
                     logut = true;
                     this.Close();
                 }
@@ -887,7 +887,6 @@ namespace SHIELD
                 string PoweredBy = AppSettings.GetValueForKey("App2.config", "PoweredBy");
                 ServerSettings settings = DB_Helper.getInstance().getServerSettings();
                 string serverIP = settings.getIP();
-                string serverPort = settings.getPort().ToString() ?? "";
                 About aboutWindow = new About();
                 aboutWindow.lblClientName.Text = AppDisplayName;
 
@@ -941,7 +940,7 @@ namespace SHIELD
                 string url;
                 if (setting == null)
                 {
-                    MessageBoxResult result = MessageBox.Show("Please enter server details, before log-in.", "Server Configuration");
+                    MessageBox.Show("Please enter server details, before log-in.", "Server Configuration");
                     return;
                 }
                 else
@@ -983,8 +982,6 @@ namespace SHIELD
                             {
 
                                 string SetupFilesDir = System.Configuration.ConfigurationManager.AppSettings.Get("SetupFile");
-                                string SetupFilesApplicationFileDir = System.Configuration.ConfigurationManager.AppSettings.Get("SetupApplicationFile");
-                                string DownloadFilesDir = System.Configuration.ConfigurationManager.AppSettings.Get("Downloadfile");
 
                                 if (Directory.Exists(SetupFilesDir))
                                 {
@@ -1022,7 +1019,7 @@ namespace SHIELD
                         {
                             if (enableAppUpdateNotAviableDialog)
                             {
-                                MessageBoxResult messageBoxResult = MessageBox.Show(result["message"], "App update", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
+                                MessageBox.Show(result["message"], "App update", System.Windows.MessageBoxButton.OK, System.Windows.MessageBoxImage.Information);
                             }
                         }
                     }
@@ -1071,8 +1068,6 @@ namespace SHIELD
                 {
                     MessageBoxResult messageBoxResult = MessageBox.Show("Download Completed, Please click OK to Update the Application..", "Update", System.Windows.MessageBoxButton.OK);
                     string fileName = ((System.Net.WebClient)sender).QueryString["fileName"];
-                    string output = System.IO.Path.GetFileName(fileName);
-                    string filepath = (fileName);
 
                     if (messageBoxResult == MessageBoxResult.OK)
                     {
@@ -1164,7 +1159,6 @@ namespace SHIELD
             bool flgMonitorCheck;
             int MaxScreenSizeInInches;
             Dictionary<string, Process> activeRecorders;
-            MessageBoxResult r;
             try
             {
                 if (!Utils.checkAeroEnabled())
@@ -1172,7 +1166,7 @@ namespace SHIELD
                     Utils.DisableAero(false);
                     if (!Utils.checkAeroEnabled())
                     {
-                        r = MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n" +
+                        MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n" +
                           "1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'", "Windows Aero theme disabled!", MessageBoxButton.OK, MessageBoxImage.Error);
 
                         return true;
@@ -1210,7 +1204,7 @@ namespace SHIELD
                 if (activeRecorders.Count > 0)
                 {
                     string str1 = string.Join(",\n", activeRecorders.Select(x => x.Key));
-                    MessageBoxResult msgResult_Recorders = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + str1 + "\nThis needs to be closed while running SHIELD.", "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Error);
+                    MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + str1 + "\nThis needs to be closed while running SHIELD.", "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Error);
                     return true;
                 }
             }
@@ -1999,11 +1993,11 @@ namespace SHIELD
                                 List<DocList> doclist = new List<DocList>();
                                 foreach (DocList pdf in lectures.data.doc_list)
                                 {
-                                    pdfCount = DB_Helper.getInstance().Get_media().Where(n => n.courseName == topicData.course_id.ToString() && n.topicId == topicData.topic_id.ToString() && n.type == "pdf" && n.filePath == (pdf.file_id.ToString()));
-                                    if (pdfCount.Count() > 0)
+                                    pdfRecords = DB_Helper.getInstance().Get_media().Where(n => n.courseName == topicData.course_id.ToString() && n.topicId == topicData.topic_id.ToString() && n.type == "pdf" && n.filePath == (pdf.file_id.ToString()));
+                                    if (pdfRecords.Count() > 0)
                                     {
-                                        pdf.done_pages = pdfCount.FirstOrDefault().completedDuration.ToString();
-                                        pdf.total_pages = pdfCount.FirstOrDefault().totalDuration.ToString();
+                                        pdf.done_pages = pdfRecords.FirstOrDefault().completedDuration.ToString();
+                                        pdf.total_pages = pdfRecords.FirstOrDefault().totalDuration.ToString();
                                     }
                                     else
                                         pdf.total_pages = "Open PDF to get";
@@ -2213,8 +2207,6 @@ namespace SHIELD
                     DB_Helper.getInstance().DeleteDuplicateMediaIfCompleteDurationIsZero(media);
 
                 bool stopPreparingStream = false;
-                bool bStreamPrepared = false;
-                bool bPreparedPreviously = false;
                 string playerUrl = "";
                 string fileUrl = filePath;
 
@@ -2291,14 +2283,14 @@ namespace SHIELD
                             timer.Stop();
                             DB_Helper.getInstance().UpdateCompletedDuration(media);
 
-                            List<VideosList> vclist1 = new List<VideosList>();
-                            foreach (VideosList vclist11 in lectures.data.videos_list)
+                            List<VideosList> videos = new List<VideosList>();
+                            foreach (VideosList videoItem in lectures.data.videos_list)
                             {
-                                vclist11.done_video = vclist11.video_details.FirstOrDefault().user_play_time.ToString();
-                                vclist1.Add(vclist11);
+                                videoItem.done_video = videoItem.video_details.FirstOrDefault().user_play_time.ToString();
+                                videos.Add(videoItem);
                             }
 
-                            lectureList.ItemsSource = vclist1;
+                            lectureList.ItemsSource = videos;
                             lectureList.UpdateLayout();
                             Show();
                             topicList_MouseDoubleClick(sender, null);
@@ -2312,7 +2304,7 @@ namespace SHIELD
                             if (!(media.completedDuration / 60 > media.totalDuration))
                             {
                                 media.completedDuration = media.completedDuration + 180;
-                                WebApiCall.Post(baseUrl + Utils.callWebService(getMethodUrl + "?key=UpdateVideoProgress")["string"] + "?user_id=" + UserID + "&course_id=" + course.course_id.ToString() + "&video_id=" + data.video_details.FirstOrDefault().video_id.ToString() + "&vp_time_user=0&content_duration=" + (videoUrl.data.video_info.duration * 60) + "&current_position=" + media.completedDuration, "", "", "POST");
+                                WebApiCall.Post(baseUrl + Utils.callWebService(getMethodUrl + "?key=UpdateVideoProgress")["string"] + "?user_id=" + UserID + "&course_id=" + course.course_id.ToString() + "&video_id=" + data.video_details.FirstOrDefault().video_id.ToString() + "&vp_time_user=0&content_duration=" + (video.data.video_info.duration * 60) + "&current_position=" + media.completedDuration, "", "", "POST");
                             }
                         });
 
