@@ -176,7 +176,7 @@ namespace PELRARA
                     if (GuestMode == "1")
                         Application.Current.Resources["App_Flag_FORCED_LOGIN"] = true;
 
-                    Login window = new Login();
+                    new Login();
                     this.Close();
                 }
                 else

@@ -336,9 +336,9 @@ namespace PELRARA
                 button.Content = currentDir.Name.Replace(".tests", "Tests");
                 button.Style = this.FindResource("InformButton") as Style;
                 spDirectoriesPath.Children.Add(button);
-                Button funnyButton = (spDirectoriesPath.Children[spDirectoriesPath.Children.Count - 2]) as Button;
+                Button previousPathButton = (spDirectoriesPath.Children[spDirectoriesPath.Children.Count - 2]) as Button;
 
-                funnyButton.Click += btnFolderPathClick;
+                previousPathButton.Click += btnFolderPathClick;
             }
             else
             {
@@ -778,7 +778,7 @@ namespace PELRARA
                     Utils.DisableAero(false);
                     if (!Utils.checkAeroEnabled())
                     {
-                        MessageBoxResult result = MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'", "Windows Aero theme disabled!", MessageBoxButton.OK, MessageBoxImage.Hand);
+                        MessageBox.Show("Windows Aero theme has to be enabled for content playback.\nTo enable it, follow steps as below.\n1. Right click on 'desktop'\n2. Select 'Personalize'\n3. select 'Theme settings'\n4. Select any of theme under 'Windows Default Themes' / 'Aero Themes'", "Windows Aero theme disabled!", MessageBoxButton.OK, MessageBoxImage.Hand);
                         return true;
                     }
                 }
@@ -809,7 +809,7 @@ namespace PELRARA
                 if (detectedRecordersList.Count > 0)
                 {
                     var appNames = string.Join(",\n", detectedRecordersList.Select(x => x.Key));
-                    MessageBoxResult result = MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + appNames + "\nThis needs to be closed while running SHIELD.", "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Hand);
+                    MessageBox.Show("SHIELD detected a screen recording / video capturing application by name\n" + appNames + "\nThis needs to be closed while running SHIELD.", "Active Video Recorder", MessageBoxButton.OK, MessageBoxImage.Hand);
                     return true;
                 }
             }
@@ -1337,7 +1337,7 @@ namespace PELRARA
         #endregion
         private int GetReadingStatus()
         {
-            string packagePath = "", dirPath = "";
+            string packagePath = "";
             int statusPer = 0;
             try
             {
@@ -1439,14 +1439,14 @@ namespace PELRARA
                         rgx = new Regex(Regex.Escape(currentPkgName));
                         tempPath = rgx.Replace(filePath, currentPkgName + "\\" + thumbFolder, 1);
                     }
-                    int commaIndex = tempPath.LastIndexOf('.');
-                    if (commaIndex >= 0)
-                        tempPath = tempPath.Substring(0, commaIndex) + "_" + tempPath.Substring(commaIndex + 1);
+                    int dotIndex = tempPath.LastIndexOf('.');
+                    if (dotIndex >= 0)
+                        tempPath = tempPath.Substring(0, dotIndex) + "_" + tempPath.Substring(dotIndex + 1);
                     thumbNailPath = Path.GetFullPath(currentPkgPath + "\\" + tempPath + ".png");
                     if (!File.Exists(thumbNailPath))
                     {
-                        if (commaIndex >= 0)
-                            folderSearchPath = tempPath.Substring(0, commaIndex) + ".png";
+                        if (dotIndex >= 0)
+                            folderSearchPath = tempPath.Substring(0, dotIndex) + ".png";
                         thumbNailPath = Path.GetFullPath(currentPkgPath + "\\" + folderSearchPath);
                     }
                 }
@@ -1476,13 +1476,13 @@ namespace PELRARA
                         imageSource = thumbNailPath.Replace(currentPkgName, "");
                     Utils.LogFile("imageSource", imageSource, "");
                     var currentTestStatus = DB_Helper.getInstance().CheckForTestHistory(name.Substring(0, name.Length - 4), fullName);
-                    if (currentTestStatus == 0 || currentTestStatus == 1)
+                    if (currentTestStatus == 0 || currentTestStatus == TestPlayerModel.STATUS_PAUSED)
                         IsTestNotCompleted = false;
                     else
                         IsTestNotCompleted = true;
-                    if (currentTestStatus == 1)
+                    if (currentTestStatus == TestPlayerModel.STATUS_PAUSED)
                         imageSource = "/Images/ic_test_paused.png";
-                    else if (currentTestStatus == 3)
+                    else if (currentTestStatus == TestPlayerModel.STATUS_FINISHED)
                         imageSource = "/Images/ic_test_finished.png";
                 }
 
