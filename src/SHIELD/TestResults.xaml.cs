@@ -20,7 +20,6 @@ namespace SHIELD
             InitializeComponent();
             try
             {
-                int questionsWrong = totalQuestionCount - questionsCorrect;
                 float percentage = (score / totalMarks) * 100;
                 // NaN fails this test, so a zero-mark paper scored 0 shows as failed.
                 if (percentage >= 40)

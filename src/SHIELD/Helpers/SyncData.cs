@@ -18,8 +18,8 @@ namespace SHIELD.Helpers
                 double LastDataUploadOn = PELRARA.DB_Helper.getInstance().getLastDataUploadDate_mSec();
                 double serverTimeDiff = (Convert.ToDouble(currentTime) - LastDataUploadOn);
                 TimeSpan ts = TimeSpan.FromMilliseconds(serverTimeDiff);
-                var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataUploadMaxDays")));
-                if (ts.TotalDays >= stringValue || IsForcedSync == true)
+                var autoDataUploadMaxDays = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataUploadMaxDays")));
+                if (ts.TotalDays >= autoDataUploadMaxDays || IsForcedSync == true)
                 {
                     System.Threading.Tasks.Task.Run(() => {
                         if (SubmitTestResults())
@@ -57,8 +57,8 @@ namespace SHIELD.Helpers
                             try
                             {
                                 testScore = testScores[i];
-                                Parameters = "TestPaperId=" + testScore.TestID.ToString() + "&StudentLoginId=" + testScore.StudentLoginID.ToString() + "&Score=" + testScore.Score.ToString()
-                                + "&TestMode=" + testScore.TEST_MODE.ToString() + "&dateTime=" + testScore.TestTakenDateTime.ToString();
+                                Parameters = "TestPaperId=" + testScore.TestID + "&StudentLoginId=" + testScore.StudentLoginID + "&Score=" + testScore.Score
+                                + "&TestMode=" + testScore.TEST_MODE + "&dateTime=" + testScore.TestTakenDateTime.ToString();
 
                                 WebClient webClient = new WebClient();
 
@@ -137,8 +137,8 @@ namespace SHIELD.Helpers
                 double LastDataDownloadOn = PELRARA.DB_Helper.getInstance().getLastDataDownloadDate_mSec();
                 double serverTimeDiff = (Convert.ToDouble(currentTime) - LastDataDownloadOn);
                 TimeSpan ts = TimeSpan.FromMilliseconds(serverTimeDiff);
-                var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays")));
-                if (ts.TotalDays >= stringValue || IsForcedSync == true)
+                var autoDataDownloadMaxDays = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "AutoDataDownloadMaxDays")));
+                if (ts.TotalDays >= autoDataDownloadMaxDays || IsForcedSync == true)
                 {
                     System.Threading.Tasks.Task.Run(() => {
                         if (GetStudentDashboardTestDetails())
@@ -161,7 +161,7 @@ namespace SHIELD.Helpers
                 if (PELRARA.Utils.CheckNetworkConnectivity(true))
                 {
                     String studentLoginId = PELRARA.DB_Helper.getInstance().getStudentLoginID();
-                    if (Convert.ToString(studentLoginId) != "")
+                    if (studentLoginId != "")
                     {
                         ServerSettings serverSettings = PELRARA.DB_Helper.getInstance().getServerSettings();
 
@@ -192,7 +192,7 @@ namespace SHIELD.Helpers
                                 {
                                     // competitionId, competitionName , noOfParticipants
                                     ID = Convert.ToInt32(doc.GetElementsByTagName("competitionId")[0].InnerText.Trim()),
-                                    Name = Convert.ToString(doc.GetElementsByTagName("competitionName")[0].InnerText.Trim()),
+                                    Name = doc.GetElementsByTagName("competitionName")[0].InnerText.Trim(),
                                     NumOfParticipants = Convert.ToInt32(doc.GetElementsByTagName("noOfParticipants")[0].InnerText.Trim()),
                                     Rank = Convert.ToInt32(doc.GetElementsByTagName("Rank")[0].InnerText.Trim()),
                                     UpdatedOn = milliSecondsSinceEpoch
@@ -487,8 +487,8 @@ namespace SHIELD.Helpers
                 double LastDateOnInDB = PELRARA.DB_Helper.getInstance().getLastPlayerParamsSyncedOn_mSec();
                 double serverTimeDiff = (Convert.ToDouble(currentTime) - LastDateOnInDB);
                 TimeSpan ts = TimeSpan.FromMilliseconds(serverTimeDiff);
-                var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
-                if (ts.TotalHours >= stringValue || IsForcedSync == true)
+                var maxSyncHours = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
+                if (ts.TotalHours >= maxSyncHours || IsForcedSync == true)
                 {
                     System.Threading.Tasks.Task.Run(() => {
                         try
@@ -649,8 +649,8 @@ namespace SHIELD.Helpers
                 double LastDateOnInDB = PELRARA.DB_Helper.getInstance().getLastScreenCaptureAppsSyncedOn_mSec();
                 double serverTimeDiff = (Convert.ToDouble(currentTime) - LastDateOnInDB);
                 TimeSpan ts = TimeSpan.FromMilliseconds(serverTimeDiff);
-                var stringValue = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
-                if (ts.TotalHours >= stringValue || IsForcedSync == true)
+                var maxSyncHours = (Convert.ToInt32(AppSettings.GetValueForKey("App2.config", "MaxSyncHours")));
+                if (ts.TotalHours >= maxSyncHours || IsForcedSync == true)
                 {
                     System.Threading.Tasks.Task.Run(() => {
                         try
@@ -687,7 +687,7 @@ namespace SHIELD.Helpers
                                         XmlNodeList n = doc.GetElementsByTagName("SCA");
                                         foreach (XmlNode item in n)
                                         {
-                                            XElement xe = XElement.Parse(item.OuterXml.ToString());
+                                            XElement xe = XElement.Parse(item.OuterXml);
 
                                             PELRARA.Utils.GenericNode genericNode = new PELRARA.Utils.GenericNode(xe);
 
@@ -696,7 +696,7 @@ namespace SHIELD.Helpers
                                             _result.Add(new ScreenCaptureAppsResponse()
                                             {
                                                 Id = Convert.ToInt32(responseDict["Id"].Trim()),
-                                                AppName = Convert.ToString(responseDict["AppName"].Trim())
+                                                AppName = responseDict["AppName"].Trim()
                                             });
                                         }
 
