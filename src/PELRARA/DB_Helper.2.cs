@@ -274,8 +274,8 @@ namespace PELRARA
                 conn = new Finisar.SQLite.SQLiteConnection(ConnectionString2);
 
                 conn.Open();
-                string multiChoice = MediaRecord.FILENAME + " = '" + filePath.Replace("'", "''") + "'";
-                string statement = "SELECT COUNT(" + MediaRecord.NAME + ") AS rowcount FROM " + MEDIA_TABLE_NAME + " where " + multiChoice + ";";
+                string whereCondition = MediaRecord.FILENAME + " = '" + filePath.Replace("'", "''") + "'";
+                string statement = "SELECT COUNT(" + MediaRecord.NAME + ") AS rowcount FROM " + MEDIA_TABLE_NAME + " where " + whereCondition + ";";
                 command = conn.CreateCommand();
                 command.CommandText = statement;
                 command.CommandTimeout = 0;
@@ -385,8 +385,8 @@ namespace PELRARA
                 conn = new Finisar.SQLite.SQLiteConnection(ConnectionString2);
 
                 conn.Open();
-                string multiChoice = MediaRecord.FILENAME + " = '" + file.Replace("'", "''") + "'";
-                string statement = "SELECT COUNT(*) AS rowcount FROM " + MEDIA_TABLE_NAME + " where " + multiChoice;
+                string whereCondition = MediaRecord.FILENAME + " = '" + file.Replace("'", "''") + "'";
+                string statement = "SELECT COUNT(*) AS rowcount FROM " + MEDIA_TABLE_NAME + " where " + whereCondition;
                 command = conn.CreateCommand();
                 command.CommandText = statement;
                 command.CommandTimeout = 0;
@@ -1166,8 +1166,8 @@ namespace PELRARA
                 conn.Open();
                 // The filter uses the package NAME column constant, so the copy-status table must
                 // have a column with that same name.
-                string multiChoice = Package.COLUMN_NAMES.NAME + " = '" + name.Replace("'", "''") + "'";
-                string statement = "SELECT COUNT(*) AS rowcount FROM " + TBL_COPY_STATUS + " where " + multiChoice;
+                string whereCondition = Package.COLUMN_NAMES.NAME + " = '" + name.Replace("'", "''") + "'";
+                string statement = "SELECT COUNT(*) AS rowcount FROM " + TBL_COPY_STATUS + " where " + whereCondition;
                 command = conn.CreateCommand();
                 command.CommandText = statement;
                 command.CommandTimeout = 0;
